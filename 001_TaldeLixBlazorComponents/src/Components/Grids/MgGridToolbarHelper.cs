@@ -1,0 +1,11 @@
+using TaldeLix.Utils.Extensions;
+using DevExpress.Blazor;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace TaldeLix.Blazor.Components.Components.Grids;
+
+public class MgGridToolbarHelper
+{
+
+}

@@ -1,0 +1,23 @@
+using TaldeLix.Core.Enums;
+using TaldeLix.Core.Interfaces;
+
+namespace TaldeLix.Services.Server.SignalRs;
+
+public class TrackingItem<TDataItem, TId>  where TDataItem : class, IId<TId> where TId : struct
+{
+    public TrackingState TrackingState { get; internal set; }
+
+    public TDataItem CurrentValue { get; internal set; }
+
+    public TDataItem? OriginalValue { get; init; }
+
+
+    internal TrackingItem<TDataItem, TId> UpdateItem(TrackingState trackingState, TDataItem newValue)
+    {
+        CurrentValue = newValue;
+        // An Added record stays Added through later updates, since it still has to be inserted on
+        // save.
+        if (TrackingState != TrackingState.Added) TrackingState = trackingState;
+        return this;
+    }
+}

@@ -1,0 +1,6 @@
+namespace DraleLix.Common.Interfaces;
+
+public interface IIncomingQuantity
+{
+    public int IncomingQuantity { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace DraleLix.Common.Interfaces;
+
+public interface IMeasurable
+{
+    bool IsMeasurable { get; set; }
+}

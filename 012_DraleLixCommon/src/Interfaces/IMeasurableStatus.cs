@@ -1,0 +1,8 @@
+using DraleLix.Common.Enums;
+
+namespace DraleLix.Common.Interfaces;
+
+public interface IMeasurableStatus
+{
+    MeasuringStatus MeasuringStatus { get; }
+}

@@ -1,0 +1,6 @@
+namespace DraleLix.Common.Interfaces;
+
+public interface IMeasured
+{
+    bool IsMeasured { get; set; }
+}

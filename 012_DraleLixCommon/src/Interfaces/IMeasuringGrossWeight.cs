@@ -1,0 +1,6 @@
+namespace DraleLix.Common.Interfaces;
+
+public interface IMeasuringGrossWeight
+{
+    double GrossWeight { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace DraleLix.Common.Interfaces;
+
+public interface IMeasuringNetWeight
+{
+    double NetWeight { get; set; }
+}

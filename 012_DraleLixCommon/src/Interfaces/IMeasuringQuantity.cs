@@ -1,0 +1,6 @@
+namespace DraleLix.Common.Interfaces;
+
+public interface IMeasuringQuantity
+{
+    int TrayQuantity { get; set; }
+}
