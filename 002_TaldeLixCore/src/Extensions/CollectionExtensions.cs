@@ -26,7 +26,7 @@ public static class CollectionExtensions
     /// <summary>
     /// Updates collection with dataItem
     /// </summary>
-    public static TrackingState UpdateCollection<TDataItem>(this IList<TDataItem> source, TDataItem dataItem, bool isRemove) where TDataItem : IId<Guid>
+    public static TrackingState UpdateCollection<TDataItem>(this IList<TDataItem> source, TDataItem dataItem, bool isRemove = false) where TDataItem : IId<Guid>
     {
         if (source == null) throw new ArgumentNullException(nameof(source), "source == null");
 

@@ -24,7 +24,7 @@ namespace TaldeLix.Core.Extensions
         /// <summary>
         /// Updates collection with dataItem
         /// </summary>
-        public static TrackingState UpdateCollection<TDataItem>(this IList<TDataItem> source, TDataItem dataItem, bool isRemove) where TDataItem : IId<int>
+        public static TrackingState UpdateCollection<TDataItem>(this IList<TDataItem> source, TDataItem dataItem, bool isRemove = false) where TDataItem : IId<int>
         {
             // Unlike the Guid version, an Id of 0 is not rejected here and is matched like any
             // other value.

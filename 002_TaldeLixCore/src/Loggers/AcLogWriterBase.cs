@@ -32,10 +32,10 @@ public abstract partial class AcLogWriterBase : IAcLogWriterBase
         {
             AppType = AcEnv.GetEnum<AppType>(AcEnv.AppConfiguration, Logger.AppType);
 
-            // Matches the entry against this type's assembly-qualified name, ignoring case. A
-            // namespace-only type name will not match.
+            // Resolves each entry's type name as AcLoggerBase does, so the short form
+            // "Namespace.Type, Assembly" finds this writer's entry.
             var logWriter = AcEnv.AppConfiguration.GetSection(Logger.LogWriters).GetChildren()
-                .FirstOrDefault(logWriter => logWriter[nameof(IAcLogWriterBase.LogWriterType)]?.ToLower().Equals(GetType().AssemblyQualifiedName, StringComparison.CurrentCultureIgnoreCase) ?? false);
+                .FirstOrDefault(logWriter => logWriter[nameof(IAcLogWriterBase.LogWriterType)] is { } typeName && Type.GetType(typeName) == GetType());
 
             if (logWriter != null)
                 LogLevel = AcEnv.GetEnum<LogLevel>(logWriter, nameof(IAcLogWriterBase.LogLevel));

@@ -48,8 +48,8 @@ public abstract class AcLoggerBase : IAcLoggerBase, ILogger
     protected AcLoggerBase(string? categoryName)
     {
         CategoryName = categoryName ?? "...";
-        AppType = GetEnum<AppType>(AppConfiguration, Logger.AppType);
-        LogLevel = GetEnum<LogLevel>(AppConfiguration, Logger.LogLevel);
+        AppType = AcEnv.GetEnum<AppType>(AppConfiguration, Logger.AppType);
+        LogLevel = AcEnv.GetEnum<LogLevel>(AppConfiguration, Logger.LogLevel);
 
         // Each child section describes one writer, and its LogWriterType is resolved with
         // Type.GetType. A name from another assembly must be assembly-qualified. Bad entries are
@@ -68,7 +68,7 @@ public abstract class AcLoggerBase : IAcLoggerBase, ILogger
                     continue;
                 }
 
-                var logLevel = GetEnum<LogLevel>(logWriter, nameof(IAcLogWriterBase.LogLevel));
+                var logLevel = AcEnv.GetEnum<LogLevel>(logWriter, nameof(IAcLogWriterBase.LogLevel));
                 // The writer type needs a constructor taking (AppType, LogLevel, string?), as
                 // AcConsoleLogWriter has. Otherwise Activator throws, and the catch below reports
                 // it.
@@ -90,7 +90,7 @@ public abstract class AcLoggerBase : IAcLoggerBase, ILogger
     /// Levels come from configuration, while the writers are the ones passed in.
     /// </summary>
     protected AcLoggerBase(string? categoryName, params IAcLogWriterBase[] logWriters)
-        : this(GetEnum<AppType>(AppConfiguration, Logger.AppType), GetEnum<LogLevel>(AppConfiguration, Logger.LogLevel), categoryName, logWriters)
+        : this(AcEnv.GetEnum<AppType>(AppConfiguration, Logger.AppType), AcEnv.GetEnum<LogLevel>(AppConfiguration, Logger.LogLevel), categoryName, logWriters)
     {
     }
 

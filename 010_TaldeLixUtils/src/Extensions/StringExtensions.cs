@@ -22,7 +22,7 @@ public static class StringExtensions
         return true;
     }
 
-    public static string? FirstLetterToUpper(string? str)
+    public static string? FirstLetterToUpper(this string? str)
     {
         // Null, empty and whitespace-only input is returned unchanged.
         if (str.IsNullOrWhiteSpace()) return str;

@@ -403,7 +403,7 @@ public static partial class AcBinarySerializer
         {
             // A back-reference is written as the Ref tag followed by a zigzag varint ID, and the
             // object body is not repeated.
-            context.WriteByte(BinaryTypeCode.Ref);
+            context.WriteByte(BinaryTypeCode.ObjectRef);
             context.WriteVarInt(refId);
             return;
         }
@@ -723,14 +723,14 @@ public static partial class AcBinarySerializer
         if (BinaryTypeCode.TryEncodeTinyInt(intVal, out var tinyCode))
         {
             // Write EnumType marker followed by tinyint
-            context.WriteByte(BinaryTypeCode.EnumType);
+            context.WriteByte(BinaryTypeCode.Enum);
             // An enum costs two bytes when small: EnumType plus a tiny-int code.
             context.WriteByte(tinyCode);
         }
         else
         {
             // Large enum values: EnumType + Int32 type + varint value
-            context.WriteByte(BinaryTypeCode.EnumType);
+            context.WriteByte(BinaryTypeCode.Enum);
             context.WriteByte(BinaryTypeCode.Int32);
             // Large enums take EnumType, the Int32 tag and a zigzag varint; this layout must match
             // WritePropertyValue's Enum case.
@@ -757,7 +757,7 @@ public static partial class AcBinarySerializer
         // Checked first, so empty strings are never interned and never take an intern slot.
         if (value.Length == 0)
         {
-            context.WriteByte(BinaryTypeCode.StrEmpty);
+            context.WriteByte(BinaryTypeCode.StringEmpty);
             return;
         }
 
@@ -767,7 +767,7 @@ public static partial class AcBinarySerializer
             // Interning replaces every form below, so with it on, even a short ASCII string costs
             // a tag plus an index, and its text goes once into the header.
             var index = context.RegisterInternedString(value);
-            context.WriteByte(BinaryTypeCode.Interned);
+            context.WriteByte(BinaryTypeCode.StringInterned);
             context.WriteVarUInt((uint)index);
             return;
         }
@@ -782,7 +782,7 @@ public static partial class AcBinarySerializer
         }
 
         // Regular string
-        context.WriteByte(BinaryTypeCode.Str);
+        context.WriteByte(BinaryTypeCode.String);
         // WriteStringUtf8 writes its own length prefix (char count for ASCII, UTF-8 byte count
         // otherwise).
         context.WriteStringUtf8(value);
@@ -792,7 +792,7 @@ public static partial class AcBinarySerializer
     private static void WriteByteArray(byte[] value, BinarySerializationContext context)
     {
         // Empty arrays are written as the tag plus a zero length, with no payload.
-        context.WriteByte(BinaryTypeCode.Bytes);
+        context.WriteByte(BinaryTypeCode.ByteArray);
         context.WriteVarUInt((uint)value.Length);
         context.WriteBytes(value);
     }
@@ -1000,12 +1000,12 @@ public static partial class AcBinarySerializer
                     var intVal = prop.GetEnumAsInt32(obj);
                     if (BinaryTypeCode.TryEncodeTinyInt(intVal, out var tinyCode))
                     {
-                        context.WriteByte(BinaryTypeCode.EnumType);
+                        context.WriteByte(BinaryTypeCode.Enum);
                         context.WriteByte(tinyCode);
                     }
                     else
                     {
-                        context.WriteByte(BinaryTypeCode.EnumType);
+                        context.WriteByte(BinaryTypeCode.Enum);
                         context.WriteByte(BinaryTypeCode.Int32);
                         context.WriteVarInt(intVal);
                     }
@@ -1209,7 +1209,7 @@ public static partial class AcBinarySerializer
     /// <summary>
     /// Returns null when no element type can be found; callers must handle that.
     /// </summary>
-    private static Type? GetCollectionElementType(Type type)
+    internal static Type? GetCollectionElementType(Type type)
     {
         if (type.IsArray)
         {

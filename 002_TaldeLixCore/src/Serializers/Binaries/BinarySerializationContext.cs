@@ -915,7 +915,7 @@ public static partial class AcBinarySerializer
         public void WritePreencodedPropertyName(ReadOnlySpan<byte> utf8Name)
         {
             // PERF LAZARUS: Write directly without temp buffer copy
-            WriteByte(BinaryTypeCode.Str);
+            WriteByte(BinaryTypeCode.String);
             // Every property name is written in full on every object when metadata is off; FixStr
             // and interning are not used.
             WriteVarUInt((uint)utf8Name.Length);

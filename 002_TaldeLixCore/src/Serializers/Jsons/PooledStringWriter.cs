@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Text;
+using Microsoft.Extensions.ObjectPool;
 
 namespace TaldeLix.Core.Serializers.Jsons;
 

@@ -3,6 +3,7 @@ namespace TaldeLix.Core.Serializers.Jsons;
 using System.Runtime.CompilerServices;
 using System.Collections.Concurrent;
 using System.Text;
+using Microsoft.Extensions.ObjectPool;
 
 /// <summary>
 /// Lock-free, zero-allocation ObjectPool implementation for TaldeLix.
@@ -25,7 +26,7 @@ internal sealed class DefaultObjectPool<T> : ObjectPool<T> where T : class
         _policy = policy;
     }
 
-    public T Get()
+    public override T Get()
     {
         // Fastest path: ThreadStatic hit - no atomic operations
         var item = _threadLocalItem;
@@ -41,7 +42,7 @@ internal sealed class DefaultObjectPool<T> : ObjectPool<T> where T : class
         return _pool.TryDequeue(out item) ? item : _policy.Create();
     }
 
-    public void Return(T obj)
+    public override void Return(T obj)
     {
         // Items the policy rejects, here buffers over the capacity limit, are dropped and never
         // pooled.

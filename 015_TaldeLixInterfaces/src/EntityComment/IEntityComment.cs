@@ -1,0 +1,6 @@
+namespace TaldeLix.Interfaces.EntityComment;
+
+/// <summary>
+/// Marks an entity that carries a free-text comment.
+/// </summary>
+public interface IEntityComment { }
