@@ -14,7 +14,7 @@ public interface IAcDalBase
 /// <summary>
 /// Contract for a data layer bound to one concrete DbContext type.
 /// </summary>
-public interface IAcDalBase<TDbContext> : IAcDalBase
+public partial interface IAcDalBase<TDbContext> : IAcDalBase
     where TDbContext : AcDbContextBase
 {
     bool AutoCloseSession { get; set; }

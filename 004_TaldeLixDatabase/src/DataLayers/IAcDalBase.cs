@@ -11,17 +11,8 @@ namespace TaldeLix.Database.DataLayers;
 /// <summary>
 /// Typed contract of a data layer; PooledDal stores layers through the non-generic IAcDalBase.
 /// </summary>
-public interface IAcDalBase<TDbContext> : IAcDalBase where TDbContext : AcDbContextBase
+public partial interface IAcDalBase<TDbContext> : IAcDalBase where TDbContext : AcDbContextBase
 {
-    TDbContext Context { get; }
-
-    TDbContext CreateDbContext();
-
-    /// <summary>
-    /// ref lets the implementation clear the caller's variable after disposing the context.
-    /// </summary>
-    void CloseDbContext(ref TDbContext ctx);
-
     TModelDto GetModelDtoById<TModelDto, TEntity>(Guid id) where TModelDto : class, IAcModelDtoBase where TEntity : class, IEntity;
     Task<TModelDto> GetModelDtoByIdAsync<TModelDto, TEntity>(Guid id) where TModelDto : class, IAcModelDtoBase where TEntity : class, IEntity;
 

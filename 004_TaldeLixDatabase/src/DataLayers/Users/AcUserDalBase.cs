@@ -2,12 +2,11 @@ using TaldeLix.Core.Consts;
 using TaldeLix.Core.Interfaces;
 using TaldeLix.Core.Loggers;
 using TaldeLix.Core.Server.Loggers;
-using TaldeLix.Core.Server.Serializers;
 using TaldeLix.Core.Extensions;
 using TaldeLix.Database.DbContexts;
 using TaldeLix.Database.DbContexts.Users;
 using TaldeLix.Database.DbSets.Users;
-using TaldeLix.Database.Loggers;
+using TaldeLix.Interfaces.Addresses;
 using TaldeLix.Interfaces.Addresses.Dtos;
 using TaldeLix.Interfaces.Messages;
 using TaldeLix.Interfaces.Profiles;
@@ -37,9 +36,9 @@ public abstract class AcUserDalBase<TDbContext, TUser, TProfile, TUserToken, TCo
     where TUser : class, IAcUser<TProfile, TCompany, TUserToCompany, TAddress>
     where TProfile : class, IAcProfile<TAddress>
     where TUserToken : class, IAcUserTokenBase
-    where TCompany : class, IAcCompanyBase
+    where TCompany : class, IAcCompany<TUser, TUserToCompany, TProfile>
     where TUserToCompany : class, IAcUserToCompanyBase
-    where TAddress : class, IAcAddressDtoBase
+    where TAddress : class, IAcAddress
     where TEmailMessage : class, IAcEmailMessageBase
 #pragma warning restore IDE1006
 {

@@ -9,7 +9,6 @@ using TaldeLix.Database.DbSets.Profiles;
 using TaldeLix.Interfaces.Addresses;
 using TaldeLix.Interfaces.Profiles;
 using TaldeLix.Interfaces.Users;
-using static TaldeLix.Utils.Extensions.ObjectSerializeExtension;
 
 namespace TaldeLix.Database.DbSets.Companies;
 
@@ -25,8 +24,9 @@ public static class AcCompanyDbSetExtensions
         // TProfile must declare one with that shape or this throws at runtime.
         if (company.Profile == null) company.SetProfile(Activator.CreateInstance(typeof(TProfile), company.ProfileId, company.Name) as TProfile);
         // The address is filled in the same way from (AddressId, Name) after the profile exists,
-        // so a company added with neither still gets both.
-        if (company.Profile.Address == null) company.Profile.SetAddress(Activator.CreateInstance(typeof(TAddress), company.Profile.AddressId, company.Name) as TAddress);
+        // so a company added with neither still gets both; a profile without an AddressId yet gets
+        // a new one.
+        if (company.Profile.Address == null) company.Profile.SetAddress(Activator.CreateInstance(typeof(TAddress), company.Profile.AddressId.IsNullOrEmpty() ? Guid.NewGuid() : company.Profile.AddressId, company.Name) as TAddress);
         // The owner is linked with permissions 1; with no OwnerId the company is added without any
         // user link.
         if (!company.OwnerId.IsNullOrEmpty()) company.AddUser(company.OwnerId!.Value, 1);

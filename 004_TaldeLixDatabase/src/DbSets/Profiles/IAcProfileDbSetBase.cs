@@ -1,3 +1,6 @@
+using TaldeLix.Database.DbSets.Addresses;
+using TaldeLix.Interfaces.Addresses.Dtos;
+using TaldeLix.Interfaces.Profiles;
 using TaldeLix.Interfaces.Profiles.Dtos;
 using Microsoft.EntityFrameworkCore;
 
@@ -9,4 +12,13 @@ namespace TaldeLix.Database.DbSets.Profiles;
 public interface IAcProfileDbSetBase<TProfile> where TProfile : class, IAcProfileDtoBase
 {
     DbSet<TProfile> Profiles { get; set; }
+}
+
+/// <summary>
+/// Profiles with their addresses; removing a profile removes its address through this set.
+/// </summary>
+public interface IAcProfileDbSetBase<TProfile, TAddress> : IAcProfileDbSetBase<TProfile>, IAcAddressDbSetBase<TAddress>
+    where TProfile : class, IAcProfile<TAddress>
+    where TAddress : class, IAcAddressDtoBase
+{
 }

@@ -1,0 +1,8 @@
+namespace TaldeLix.Database.DbSets;
+
+/// <summary>
+/// Marks a table set of the data layer.
+/// </summary>
+public interface IAcDbTableBase
+{
+}
