@@ -175,8 +175,8 @@ public partial class GridShippingDocument : ComponentBase
         if (toolbar is not null && args.DataItem is ShippingDocument shippingDocument)
         {
             // Delete is enabled only when the document has no items or every item is still in
-            // Basic measuring status.
-            toolbar.EnableDelete = shippingDocument.ShippingItems == null || shippingDocument.ShippingItems.All(x => x.MeasuringStatus == MeasuringStatus.Basic);
+            // NotStarted measuring status.
+            toolbar.EnableDelete = shippingDocument.ShippingItems == null || shippingDocument.ShippingItems.All(x => x.MeasuringStatus == MeasuringStatus.NotStarted);
         }
         
         FocusedRowVisibleIndex = args.VisibleIndex;

@@ -517,7 +517,7 @@ public class GridShippingItemTemplate : ComponentBase
             var shippingItem = args.DataItem as ShippingItem;
             // Deleting is allowed only for lines whose measuring has not started. If the focused
             // item is not a ShippingItem, the comparison is false and delete stays disabled.
-            toolbar.EnableDelete = shippingItem?.MeasuringStatus == MeasuringStatus.NotMeasured;
+            toolbar.EnableDelete = shippingItem?.MeasuringStatus == MeasuringStatus.NotStarted;
         }
 
         FocusedRowVisibleIndex = args.VisibleIndex;

@@ -52,7 +52,7 @@ namespace SyvaTra.Shared.Pages
 		/// <summary>
 		/// The page opens filtered to these three statuses. Clearing the tag box shows all.
 		/// </summary>
-		private IEnumerable<MeasuringStatus> _statusFilter = new[] { MeasuringStatus.NotMeasured, MeasuringStatus.InProgress, MeasuringStatus.Complete };
+		private IEnumerable<MeasuringStatus> _statusFilter = new[] { MeasuringStatus.NotStarted, MeasuringStatus.Started, MeasuringStatus.Finnished };
 
 		private DateTime SelectedDate = default!;
 		private List<MeasuringDateSelectorModel> _measuringDates = default!;

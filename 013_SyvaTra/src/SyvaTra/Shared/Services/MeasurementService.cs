@@ -275,9 +275,9 @@ public class MeasurementService : MeasurementServiceBase<LoggerClient>, IMeasure
     {
         return status switch
         {
-            MeasuringStatus.Measured => hasAuditedStage ? "bg-primary" : "bg-success",
-            MeasuringStatus.InProgress => "bg-warning text-dark",
-            MeasuringStatus.Done => "bg-success",
+            MeasuringStatus.Finnished => hasAuditedStage ? "bg-primary" : "bg-success",
+            MeasuringStatus.Started => "bg-warning text-dark",
+            MeasuringStatus.Audited => "bg-success",
             _ => "bg-secondary"
         };
     }
@@ -289,9 +289,9 @@ public class MeasurementService : MeasurementServiceBase<LoggerClient>, IMeasure
     {
         return status switch
         {
-            MeasuringStatus.Measured => "Kész",
-            MeasuringStatus.InProgress => "Folyamatban",
-            MeasuringStatus.Done => "Lezárva",
+            MeasuringStatus.Finnished => "Kész",
+            MeasuringStatus.Started => "Folyamatban",
+            MeasuringStatus.Audited => "Lezárva",
             _ => "Nem kezdett"
         };
     }
@@ -303,9 +303,9 @@ public class MeasurementService : MeasurementServiceBase<LoggerClient>, IMeasure
     {
         return status switch
         {
-            MeasuringStatus.Measured => hasAuditedStage ? "text-primary" : "text-success",
-            MeasuringStatus.InProgress => "text-warning",
-            MeasuringStatus.Done => "text-success",
+            MeasuringStatus.Finnished => hasAuditedStage ? "text-primary" : "text-success",
+            MeasuringStatus.Started => "text-warning",
+            MeasuringStatus.Audited => "text-success",
             _ => "text-muted"
         };
     }
@@ -326,10 +326,10 @@ public class MeasurementService : MeasurementServiceBase<LoggerClient>, IMeasure
         // Measured needs every item to be weighed. Any weighed item, or any item in progress,
         // makes the whole shipment in progress.
         if (items.All(si => si.IsMeasured))
-            return MeasuringStatus.Measured;
+            return MeasuringStatus.Finnished;
 
-        if (items.Any(si => si.MeasuringStatus == MeasuringStatus.InProgress || si.IsMeasured))
-            return MeasuringStatus.InProgress;
+        if (items.Any(si => si.MeasuringStatus == MeasuringStatus.Started || si.IsMeasured))
+            return MeasuringStatus.Started;
 
         return MeasuringStatus.NotStarted;
     }

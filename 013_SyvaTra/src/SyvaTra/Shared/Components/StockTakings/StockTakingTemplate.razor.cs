@@ -196,11 +196,11 @@ public class StockTakingTemplate : ComponentBase
                         itemBuilder.OpenComponent<PalletItemComponent<StockTakingItemPallet>>(0);
                         itemBuilder.AddAttribute(1, "IsMeasurable", SelectedStockTakingItem.IsMeasurable);
                         // Pallet numbers shown to the user start at 1.
-                        itemBuilder.AddAttribute(2, "PalletItemIndex", index + 1);
-                        itemBuilder.AddAttribute(3, "IsEditable", SelectedStockTaking?.IsClosed == false);
+                        itemBuilder.AddAttribute(2, "MeasuringIndex", index + 1);
+                        itemBuilder.AddAttribute(3, "Editable", SelectedStockTaking?.IsClosed == false);
                         itemBuilder.AddAttribute(4, "PalletItem", stockTakingItemPallet);
                         itemBuilder.AddAttribute(5, "ProductId", SelectedStockTakingItem.Product.Id);
-                        itemBuilder.AddAttribute(6, "MaxTrayQuantity", (int?)179);
+                        itemBuilder.AddAttribute(6, "AddOrUpdateSignalRTag", (int?)179);
                         itemBuilder.AddAttribute(7, "OnPalletItemSaved", new Func<StockTakingItemPallet, Task>(pallet => OnStockTakingItemPalletSaved(pallet)));
                         itemBuilder.AddAttribute(8, "OnPalletItemValueChanged", new Func<StockTakingItemPallet, Task>(pallet => OnStockTakingItemPalletValueChanged(pallet, SelectedStockTakingItem)));
                         itemBuilder.CloseComponent();
