@@ -1,7 +1,7 @@
 using TaldeLix.Core.Consts;
 using TaldeLix.Core.Extensions;
 using TaldeLix.Core.Loggers;
-using TaldeLix.Core.Serializers.Json;
+using TaldeLix.Core.Serializers.Jsons;
 using TaldeLix.Entities.Server.LogItems;
 using Microsoft.AspNetCore.SignalR;
 

@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using TaldeLix.Core.Helpers;
 using TaldeLix.Core.Serializers.Jsons;
+using System.Buffers;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -252,7 +253,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
                 }
                 else
                 {
-                    var json = Encoding.UTF8.GetString(responseData);
+                    var json = DecompressJson(responseData);
                     var innerList = InnerList;
                     if (innerList is IAcObservableCollection observable)
                     {
@@ -273,7 +274,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
                 if (serializerType == AcSerializerType.Binary)
                     resultFromjson = responseData.BinaryTo<TIList>();
                 else
-                    resultFromjson = Encoding.UTF8.GetString(responseData).JsonTo<TIList>();
+                    resultFromjson = DecompressJson(responseData).JsonTo<TIList>();
 
                 // A null deserialization result leaves the current list and tracking untouched.
                 if (resultFromjson != null)
@@ -302,6 +303,22 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
 
         if (OnDataSourceLoaded != null) await OnDataSourceLoaded();
+    }
+
+    /// <summary>
+    /// JSON responses arrive GZip-compressed (SignalResponseDataMessage); this gives their text.
+    /// </summary>
+    private static string DecompressJson(byte[] responseData)
+    {
+        var (buffer, length) = SignalRSerializationHelper.DecompressToRentedBuffer(responseData);
+        try
+        {
+            return Encoding.UTF8.GetString(buffer, 0, length);
+        }
+        finally
+        {
+            ArrayPool<byte>.Shared.Return(buffer);
+        }
     }
 
     /// <summary>
@@ -855,7 +872,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
 
     private Task<TDataItem> SaveTrackingItemUnsafe(TrackingItem<TDataItem, TId> trackingItem) => SaveItemUnsafe(trackingItem.CurrentValue, trackingItem.TrackingState);
 
-    private async Task SaveTrackingItemUnsafeAsync(TrackingItem<TDataItem, TId> trackingItem) =>
+    private Task SaveTrackingItemUnsafeAsync(TrackingItem<TDataItem, TId> trackingItem) =>
         SaveItemUnsafeAsync(trackingItem.CurrentValue, trackingItem.TrackingState);
 
     private Task<TDataItem> SaveItemUnsafe(TDataItem item, TrackingState trackingState)

@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using System.Security.Claims;
 using TaldeLix.Core;
-using TaldeLix.Core.Attributes;
 using TaldeLix.Core.Consts;
 using TaldeLix.Core.Enums;
 using TaldeLix.Core.Extensions;
@@ -10,7 +9,6 @@ using TaldeLix.Core.Interfaces;
 using TaldeLix.Core.Loggers;
 using TaldeLix.Core.Serializers.Binaries;
 using TaldeLix.Core.Serializers.Jsons;
-using TaldeLix.Core.Tasks;
 using TaldeLix.Core.Helpers;
 using TaldeLix.Entities;
 using TaldeLix.Models.Server.DynamicMethods;
@@ -122,7 +120,7 @@ public abstract class CalneToSignalRHubBase<TSignalRTags, TLogger> : Hub<IAcSign
 
                 // The size is only measured when Debug logging is active, which avoids reading the
                 // response when it would not be logged.
-                if (Logger.LogLevel <= AcELogLevel.Debug)
+                if (Logger.LogLevel <= LogLevel.Debug)
                 {
                     var responseSize = GetResponseSize(responseMessage);
                     Logger.Debug($"[{responseSize / 1024}kb] responseData serialized ({SerializerOptions.SerializerType})");
@@ -369,7 +367,7 @@ public abstract class CalneToSignalRHubBase<TSignalRTags, TLogger> : Hub<IAcSign
                 LogResponseDataTypeInfo(responseData);
             }
 
-            if (methodInfoModel.Attribute.SendToOtherClientType != SendToOtherClientType.None)
+            if (methodInfoModel.Attribute.SendToOtherClientType != SendToClientType.None)
                 SendMessageToOthers(methodInfoModel.Attribute.SendToOtherClientTag, responseData!).Forget();
 
             return true;

@@ -1,4 +1,5 @@
 using TaldeLix.Core.Enums;
+using TaldeLix.Core.Extensions;
 using TaldeLix.Core.Interfaces;
 
 namespace TaldeLix.Services.Server.SignalRs;
@@ -11,6 +12,12 @@ public class TrackingItem<TDataItem, TId>  where TDataItem : class, IId<TId> whe
 
     public TDataItem? OriginalValue { get; init; }
 
+    public TrackingItem(TrackingState trackingState, TDataItem currentValue, TDataItem? originalValue)
+    {
+        TrackingState = trackingState;
+        CurrentValue = currentValue;
+        OriginalValue = originalValue;
+    }
 
     internal TrackingItem<TDataItem, TId> UpdateItem(TrackingState trackingState, TDataItem newValue)
     {
@@ -20,4 +27,12 @@ public class TrackingItem<TDataItem, TId>  where TDataItem : class, IId<TId> whe
         if (TrackingState != TrackingState.Added) TrackingState = trackingState;
         return this;
     }
+}
+
+public static class TrackingItemHelpers
+{
+    /// <summary>
+    /// Deep copy through the project's JSON serializer, so the copy shares no reference with the source.
+    /// </summary>
+    public static T JsonClone<T>(T source) where T : class => source.ToJson().JsonTo<T>();
 }

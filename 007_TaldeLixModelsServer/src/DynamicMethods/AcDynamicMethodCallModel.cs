@@ -19,6 +19,19 @@ public partial class AcDynamicMethodCallModel<TAttribute> where TAttribute : Tag
     public AcDynamicMethodCallModel(Type instanceObjectType, params object[] constructorParams) :
         this(Activator.CreateInstance(instanceObjectType, constructorParams))
     { }
+
+    /// <summary>
+    /// Maps each public method of the instance that carries TAttribute by its message tag.
+    /// </summary>
+    public AcDynamicMethodCallModel(object instanceObject)
+    {
+        InstanceObject = instanceObject;
+        MethodsByMessageTag = new ConcurrentDictionary<int, AcMethodInfoModel<TAttribute>>();
+
+        foreach (var methodInfo in instanceObject.GetType().GetMethods())
+            if (methodInfo.GetCustomAttribute<TAttribute>() is { } attribute)
+                MethodsByMessageTag[attribute.MessageTag] = new AcMethodInfoModel<TAttribute>(attribute, methodInfo);
+    }
 }
 
 public class AcMethodInfoModel<TAttribute> where TAttribute : TagAttribute

@@ -46,7 +46,7 @@ public abstract class AcSignalRClientBase : IAcSignalRHubClient, IAcSignalRHubBa
             })
             .ConfigureLogging(logging =>
             {
-                logging.SetMinimumLevel(LogLevel.Warning);
+                logging.SetMinimumLevel(Microsoft.Extensions.Logging.LogLevel.Warning);
                 logging.AddAcLogger(_ => Logger);
             })
             .WithAutomaticReconnect()
@@ -206,7 +206,7 @@ public abstract class AcSignalRClientBase : IAcSignalRHubClient, IAcSignalRHubBa
     #region GetById // ClientFromServer
 
     public virtual Task<TResponseData> GetByIdAsync<TResponseData>(int messageTag, object id) => PostAsync<TResponseData>(messageTag, id);
-    public virtual Task<TResponseData> GetByIdAsync<TResponseData>(int messageTag, object?[] ids) => PostAsync<TResponseData>(messageTag, ids);
+    public virtual Task<TResponseData> GetByIdAsync<TResponseData>(int messageTag, params object?[] ids) => PostAsync<TResponseData>(messageTag, ids);
 
     public virtual Task GetByIdAsync<TResponseData>(int messageTag, Func<SignalResponseDataMessage, Task> responseCallback, object id) => SendMessageToServerAsync(messageTag, new SignalPostJsonDataMessage<IdMessage>(new IdMessage(id)), responseCallback);
     public virtual Task GetByIdAsync<TResponseData>(int messageTag, Func<SignalResponseDataMessage, Task> responseCallback, object?[] ids) => SendMessageToServerAsync(messageTag, new SignalPostJsonDataMessage<IdMessage>(new IdMessage(ids)), responseCallback);
@@ -220,7 +220,7 @@ public abstract class AcSignalRClientBase : IAcSignalRHubClient, IAcSignalRHubBa
     /// An empty or null contextParams sends no payload, the same as the overload without
     /// parameters.
     /// </summary>
-    public virtual Task<TResponseData> GetAllAsync<TResponseData>(int messageTag, object?[] contextParams) => SendMessageToServerAsync<TResponseData>(messageTag, contextParams == null || contextParams.Length == 0 ? null : new SignalPostJsonDataMessage<IdMessage>(new IdMessage(contextParams)), GetNextRequestId());
+    public virtual Task<TResponseData> GetAllAsync<TResponseData>(int messageTag, params object?[] contextParams) => SendMessageToServerAsync<TResponseData>(messageTag, contextParams == null || contextParams.Length == 0 ? null : new SignalPostJsonDataMessage<IdMessage>(new IdMessage(contextParams)), GetNextRequestId());
 
 
     public virtual Task GetAllAsync<TResponseData>(int messageTag, Func<SignalResponseDataMessage, Task> responseCallback) => SendMessageToServerAsync(messageTag, null, responseCallback);

@@ -25,6 +25,8 @@ public enum SignalResponseStatus : byte
 {
     Error = 0,
     Success = 5,
+    Warning = Error,
+    Ok = Success,
 }
 
 #endregion

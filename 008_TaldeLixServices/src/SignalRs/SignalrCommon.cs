@@ -4,7 +4,6 @@ using TaldeLix.Core.Serializers.Jsons;
 using TaldeLix.Core.Interfaces;
 using TaldeLix.Core.Compression;
 using TaldeLix.Core.Enums;
-using TaldeLix.Interfaces.SignalRs;
 using Microsoft.Extensions.ObjectPool;
 using System.Buffers;
 using System.IO.Compression;
@@ -627,7 +626,7 @@ public static class SignalRSerializationHelper
     });
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static byte[] SerializeToBinary<T>(T value, AcBinarySerializerOptions? options = null)
+    public static byte[] SerializeToBinary<T>(this T value, AcBinarySerializerOptions? options = null)
     {
         // Heap buffer - memory returned to GC after use
         var buffer = new ArrayBufferWriter<byte>(256);
@@ -643,7 +642,7 @@ public static class SignalRSerializationHelper
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static T? DeserializeFromBinary<T>(byte[] data)
+    public static T? DeserializeFromBinary<T>(this byte[] data)
     {
         return data.BinaryTo<T>();
     }

@@ -4,6 +4,7 @@ using Mango.Nop.Core.Extensions;
 using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Orders;
 using System.Linq.Expressions;
+using LinqToDB.Mapping;
 #if NET
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -100,7 +101,7 @@ public class OrderDto : MgOrderDto<OrderItemDto, ProductDto>, IOrderDto
             if (IsMeasured)
                 return Common.Enums.MeasuringStatus.Finnished;
 
-            if (!OrderItemDtos.Any(oip => oip.MeasuringStatus >= Common.Enums.MeasuringStatus.Validating))
+            if (!OrderItemDtos.Any(oip => oip.MeasuringStatus >= Common.Enums.MeasuringStatus.Started))
                 return Common.Enums.MeasuringStatus.NotStarted;
 
             return Common.Enums.MeasuringStatus.Started;

@@ -5,6 +5,7 @@ using Mango.Nop.Core.Extensions;
 using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Orders;
 using System.Linq.Expressions;
+using LinqToDB.Mapping;
 #if NET
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -65,7 +66,7 @@ public class OrderItemDto : MgOrderItemDto<ProductDto>, IOrderItemDto
     [NotMapped]
     [JsonIgnore]
     [System.Text.Json.Serialization.JsonIgnore]
-    public double GrossWeight { get => Math.Round(OrderItemPallets.Sum(x => x.NetWeight), 1); set => throw new Exception($"{nameof(OrderItemDto)}.{nameof(GrossWeight)} not set"); }
+    public double GrossWeight { get => Math.Round(OrderItemPallets.Sum(x => x.GrossWeight), 1); set => throw new Exception($"{nameof(OrderItemDto)}.{nameof(GrossWeight)} not set"); }
 
     [NotColumn]
     [NotMapped]
@@ -106,7 +107,7 @@ public class OrderItemDto : MgOrderItemDto<ProductDto>, IOrderItemDto
             if (IsMeasured)
                 return Common.Enums.MeasuringStatus.Finnished;
 
-            if (!OrderItemPallets.Any(oip => oip.MeasuringStatus >= Common.Enums.MeasuringStatus.Validating))
+            if (!OrderItemPallets.Any(oip => oip.MeasuringStatus >= Common.Enums.MeasuringStatus.Started))
                 return Common.Enums.MeasuringStatus.NotStarted;
 
             return Common.Enums.MeasuringStatus.Started;

@@ -4,6 +4,7 @@ using Mango.Nop.Core.Dtos;
 using Mango.Nop.Core.Extensions;
 using Nop.Core.Domain.Common;
 using System.Linq.Expressions;
+using LinqToDB.Mapping;
 #if NET
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations.Schema;

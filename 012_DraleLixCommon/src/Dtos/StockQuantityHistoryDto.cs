@@ -56,4 +56,35 @@ public class StockQuantityHistoryDto : MgStockQuantityHistoryDto<ProductDto>, IS
     /// </summary>
     [Association(ThisKey = nameof(Id), OtherKey = nameof(StockQuantityHistoryExt.StockQuantityHistoryId), CanBeNull = true)]
     public StockQuantityHistoryExt? StockQuantityHistoryExt { get; set; }
+
+    public override StockQuantityHistory CreateMainEntity()
+    {
+        var entity = new StockQuantityHistory();
+        CopyDtoValuesToEntity(entity);
+        return entity;
+    }
+
+    public override void CopyDtoValuesToEntity(StockQuantityHistory entity)
+    {
+        entity.Id = Id;
+        entity.ProductId = ProductId;
+        entity.QuantityAdjustment = QuantityAdjustment;
+        entity.StockQuantity = StockQuantity;
+        entity.Message = Message;
+        entity.CombinationId = CombinationId;
+        entity.WarehouseId = WarehouseId;
+        entity.CreatedOnUtc = CreatedOnUtc;
+    }
+
+    public override void CopyEntityValuesToDto(StockQuantityHistory entity)
+    {
+        Id = entity.Id;
+        ProductId = entity.ProductId;
+        QuantityAdjustment = entity.QuantityAdjustment;
+        StockQuantity = entity.StockQuantity;
+        Message = entity.Message;
+        CombinationId = entity.CombinationId;
+        WarehouseId = entity.WarehouseId;
+        CreatedOnUtc = entity.CreatedOnUtc;
+    }
 }

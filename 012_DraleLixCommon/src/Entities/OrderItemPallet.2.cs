@@ -9,7 +9,7 @@ namespace DraleLix.Common.Entities;
 
 [System.ComponentModel.DataAnnotations.Schema.Table("fbOrderItemPallet")]
 [LinqToDB.Mapping.Table("fbOrderItemPallet")]
-public class OrderItemPallet: MeasuringItemPalletBase, IOrderItemPallet
+public partial class OrderItemPallet: MeasuringItemPalletBase, IOrderItemPallet
 {
     /// <summary>
     /// OrderItemId is only an alias for the base ForeignItemId, so both names read and write the
@@ -63,6 +63,7 @@ public class OrderItemPallet: MeasuringItemPalletBase, IOrderItemPallet
     public override void SetParentPropToNull()
     {
         OrderItemDto = null;
+        OrderItem = null;
     }
 
     #endregion

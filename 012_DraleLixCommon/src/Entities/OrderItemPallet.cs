@@ -1,26 +1,16 @@
 using LinqToDB.Mapping;
-using Mango.Nop.Core.Entities;
-using DraleLix.Common.Interfaces;
-using TaldeLix.Interfaces.Entities;
-using Mango.Nop.Core.Dtos;
+using Nop.Core.Domain.Orders;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace DraleLix.Common.Entities;
 
 /// <summary>
-/// The parent key column is named from CoreConsts, not from DraleLixConstClient.
+/// The parent order item as the shop's entity; OrderItemPallet.2.cs holds the rest of the class.
 /// </summary>
-[LinqToDB.Mapping.Table(Name = DraleLixConstClient.OrderItemPalletDbTableName)]
-[System.ComponentModel.DataAnnotations.Schema.Table(DraleLixConstClient.OrderItemPalletDbTableName)]
-public class OrderItemPallet : MeasuringItemPalletBase, IOrderItemPallet
+public partial class OrderItemPallet
 {
     //N:1
-    [LinqToDB.Mapping.Column(CoreConsts.OrderItemDbTableName + "Id"), Association(ThisKey = nameof(ForeignItemId), OtherKey = nameof(Id), IsBackReference = true)]
+    [Association(ThisKey = nameof(OrderItemId), OtherKey = nameof(OrderItem.Id), CanBeNull = true)]
     [ForeignKey(nameof(ForeignItemId))]
     public OrderItem? OrderItem { get; set; }
-
-    public override void SetParentPropToNull()
-    {
-        OrderItem = null;
-    }
 }

@@ -17,7 +17,7 @@ public class Pallet: MgEntityBase, IPallet
     /// <summary>
     /// Weight may be null when the pallet type has no known weight.
     /// </summary>
-    [LinqToDB.Mapping.Column(DataType = (LinqToDB.DataType)52, CanBeNull = true)] public double? Weight { get; set; }
+    [LinqToDB.Mapping.Column(DataType = LinqToDB.DataType.Decimal, CanBeNull = true)] public double? Weight { get; set; }
 
     /// <summary>
     /// Created is left out of updates so the first insert time is kept.

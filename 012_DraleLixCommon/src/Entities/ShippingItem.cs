@@ -26,17 +26,17 @@ public class ShippingItem: MgEntityBase, IShippingItem
     [NotColumn, NotMapped, JsonIgnore, System.Text.Json.Serialization.JsonIgnore] public string? ProductName => ProductDto?.Name ?? Name;
     public int PalletsOnDocument { get; set; }
     public int QuantityOnDocument { get; set; }
-    [LinqToDB.Mapping.Column(DataType = (LinqToDB.DataType)52)] public double NetWeightOnDocument { get; set; }
-    [LinqToDB.Mapping.Column(DataType = (LinqToDB.DataType)52)] public double GrossWeightOnDocument { get; set; }
-    [LinqToDB.Mapping.Column(DataType = (LinqToDB.DataType)52)] public double UnitPriceOnDocument { get; set; }
+    [LinqToDB.Mapping.Column(DataType = LinqToDB.DataType.Decimal)] public double NetWeightOnDocument { get; set; }
+    [LinqToDB.Mapping.Column(DataType = LinqToDB.DataType.Decimal)] public double GrossWeightOnDocument { get; set; }
+    [LinqToDB.Mapping.Column(DataType = LinqToDB.DataType.Decimal)] public double UnitPriceOnDocument { get; set; }
     /// <summary>
     /// Range attributes act only where validation runs; a new item starts with MeasuringCount 1 but
     /// MeasuredQuantity 0, so it fails until measured.
     /// </summary>
     [Range(1, 100000, ErrorMessage = "The MeasuringCount value should be a number between 1 and 100,000.")] public int MeasuringCount { get; set; } = 1;
     [Range(1, 100000, ErrorMessage = "The MeasuredQuantity value should be a number between 1 and 100,000.")] public int MeasuredQuantity { get; set; }
-    [Range(1, 100000, ErrorMessage = "The MeasuredNetWeight value should be a number between 1 and 100,000.")] [LinqToDB.Mapping.Column(DataType = (LinqToDB.DataType)52, CanBeNull = false)] public double MeasuredNetWeight { get; set; }
-    [Range(1, 100000, ErrorMessage = "The MeasuredGrossWeight value should be a number between 1 and 100,000.")] [LinqToDB.Mapping.Column(DataType = (LinqToDB.DataType)52, CanBeNull = false)] public double MeasuredGrossWeight { get; set; }
+    [Range(1, 100000, ErrorMessage = "The MeasuredNetWeight value should be a number between 1 and 100,000.")] [LinqToDB.Mapping.Column(DataType = LinqToDB.DataType.Decimal, CanBeNull = false)] public double MeasuredNetWeight { get; set; }
+    [Range(1, 100000, ErrorMessage = "The MeasuredGrossWeight value should be a number between 1 and 100,000.")] [LinqToDB.Mapping.Column(DataType = LinqToDB.DataType.Decimal, CanBeNull = false)] public double MeasuredGrossWeight { get; set; }
     /// <summary>
     /// When IsMeasurable is false, weights are not needed for valid measuring values.
     /// </summary>

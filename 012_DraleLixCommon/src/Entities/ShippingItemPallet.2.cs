@@ -7,7 +7,7 @@ namespace DraleLix.Common.Entities;
 
 [System.ComponentModel.DataAnnotations.Schema.Table("fbShippingItemPallet")]
 [LinqToDB.Mapping.Table("fbShippingItemPallet")]
-public class ShippingItemPallet : MeasuringItemPalletBase, IShippingItemPallet
+public partial class ShippingItemPallet : MeasuringItemPalletBase, IShippingItemPallet
 {
     /// <summary>
     /// ShippingItemId is only an alias for the base ForeignItemId.

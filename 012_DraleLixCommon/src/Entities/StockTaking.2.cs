@@ -1,12 +1,13 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using LinqToDB.Mapping;
 using Mango.Nop.Core.Entities;
+using DraleLix.Common.Interfaces;
 
 namespace DraleLix.Common.Entities;
 
 [System.ComponentModel.DataAnnotations.Schema.Table("fbStockTaking")]
 [LinqToDB.Mapping.Table("fbStockTaking")]
-public class StockTaking: MgStockTaking<StockTakingItem>
+public partial class StockTaking: MgStockTaking<StockTakingItem>, IStockTaking
 {
     public override bool IsReadyForClose()
     {

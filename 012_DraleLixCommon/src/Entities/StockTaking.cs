@@ -1,15 +1,11 @@
-using TaldeLix.Interfaces.EntityComment;
 using DraleLix.Common.Enums;
-using DraleLix.Common.Interfaces;
-using LinqToDB.Mapping;
-using Mango.Nop.Core.Entities;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace DraleLix.Common.Entities;
 
-[LinqToDB.Mapping.Table(Name = DraleLixConstClient.StockTakingDbTableName)]
-[System.ComponentModel.DataAnnotations.Schema.Table(DraleLixConstClient.StockTakingDbTableName)]
-public class StockTaking : MgEntityBase, IStockTaking
+/// <summary>
+/// Status, revision and comment of a stock taking; StockTaking.2.cs holds the rest of the class.
+/// </summary>
+public partial class StockTaking
 {
     public StockTakingStatus StockTakingStatus { get; set; }
     /// <summary>

@@ -11,8 +11,8 @@ namespace DraleLix.Common.Entities;
 public class StockTakingItem : MgStockTakingItem<StockTaking, ProductDto>
 {
     public bool IsMeasurable { get; set; }
-    [LinqToDB.Mapping.Column(DataType = (LinqToDB.DataType)52, CanBeNull = false)] public double OriginalNetWeight { get; set; }
-    [LinqToDB.Mapping.Column(DataType = (LinqToDB.DataType)52, CanBeNull = false)] public double MeasuredNetWeight { get; set; }
+    [LinqToDB.Mapping.Column(DataType = LinqToDB.DataType.Decimal, CanBeNull = false)] public double OriginalNetWeight { get; set; }
+    [LinqToDB.Mapping.Column(DataType = LinqToDB.DataType.Decimal, CanBeNull = false)] public double MeasuredNetWeight { get; set; }
     public int InProcessOrdersQuantity { get; set; }
     /// <summary>
     /// Expected quantity adds goods held by open orders to the stock count.

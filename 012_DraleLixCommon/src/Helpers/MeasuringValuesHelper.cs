@@ -4,7 +4,7 @@ namespace DraleLix.Common.Helpers;
 
 public static class MeasuringValuesHelper
 {
-    public static void SetShippingItemTotalMeasuringValues(ShippingItem? shippingItem)
+    public static void SetShippingItemTotalMeasuringValues(this ShippingItem? shippingItem)
     {
         if (shippingItem == null)
             return;

@@ -1,5 +1,5 @@
 using TaldeLix.Core.Extensions;
-using TaldeLix.Core.Logger;
+using TaldeLix.Core.Loggers;
 using TaldeLix.Services.SignalRs;
 using DraleLix.Common.Attributes;
 using DraleLix.Common.Constants;
@@ -9,6 +9,8 @@ using DraleLix.Common.Extensions;
 using DraleLix.Common.Interfaces;
 using DraleLix.Common.Models;
 using SyvaTra.Shared.Databases;
+using SyvaTra.Shared.Services.Loggers;
+using DraleLix.Common;
 using Mango.Nop.Core.Models;
 using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Customers;
@@ -23,6 +25,15 @@ namespace SyvaTra.Shared.Services.SignalRs;
 /// </summary>
 public class DraleLixSignalRClient : AcSignalRClientBase, IDraleLixDataControllerClient
 {
+    /// <summary>
+    /// Connects to the back office's hub at DraleLixConstClient.BaseUrl + "/" + DefaultHubName and
+    /// logs through the registered client log writers.
+    /// </summary>
+    public DraleLixSignalRClient(IEnumerable<IAcLogWriterClientBase> logWriters)
+        : base(DraleLixConstClient.BaseUrl + "/" + DraleLixConstClient.DefaultHubName, new LoggerClient<DraleLixSignalRClient>(logWriters.ToArray()))
+    {
+    }
+
     /// <summary>
     /// Raised for every message the server pushes, with the message tag and the decoded payload.
     /// Handlers run one after another in the order they subscribed, and the receive loop waits for

@@ -32,7 +32,7 @@ public abstract class MgStockQuantityHistoryDto<TProductDto> : MgEntityBase, IMo
     /// linq2db joins ProductId to the product's Id. CanBeNull = false lets it use an inner join, so
     /// history rows without a matching product drop out of the results.
     /// </summary>
-    [Association(ThisKey = nameof(ProductId), OtherKey = nameof(IBaseEntity.Id), CanBeNull = false)]
+    [LinqToDB.Mapping.Association(ThisKey = nameof(ProductId), OtherKey = nameof(IBaseEntity.Id), CanBeNull = false)]
     public TProductDto ProductDto { get; set; }
 
     public abstract StockQuantityHistory CreateMainEntity();

@@ -61,6 +61,13 @@ namespace Mango.Nop.Core.Dtos
         }
     }
     
+    /// <summary>
+    /// A DTO identified by the Id of the entity it copies.
+    /// </summary>
+    public interface IModelDtoBase : IId<int>
+    {
+    }
+
     public interface IModelDtoBase<TMainEntity> : IModelDtoBase where TMainEntity : BaseEntity
     {
         TMainEntity CreateMainEntity();

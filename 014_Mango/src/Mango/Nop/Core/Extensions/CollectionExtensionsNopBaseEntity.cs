@@ -10,7 +10,7 @@ public static class CollectionExtensionsNopBaseEntity
     /// <summary>
     /// Applies each item in order; a throw on one item leaves the earlier ones already applied.
     /// </summary>
-    public static void UpdateBaseEntityCollection<TDataItem>(this IList<TDataItem> source, IList<TDataItem> dataItems, bool isRemove) where TDataItem : BaseEntity
+    public static void UpdateBaseEntityCollection<TDataItem>(this IList<TDataItem> source, IList<TDataItem> dataItems, bool isRemove = false) where TDataItem : BaseEntity
     {
         if (source == null) throw new ArgumentNullException(nameof(source), $"{nameof(source)} == null");
         if (dataItems == null) throw new ArgumentNullException(nameof(dataItems), $"{nameof(dataItems)} == null");

@@ -4,6 +4,13 @@ using Nop.Core;
 namespace Mango.Nop.Core.Interfaces;
 
 /// <summary>
+/// Marks a DTO of a shop entity, whatever the entity's type.
+/// </summary>
+public interface IMgModelDtoBase
+{
+}
+
+/// <summary>
 /// Declared covariant, so a DTO for a derived entity can be used where a DTO for its base entity is
 /// expected.
 /// </summary>

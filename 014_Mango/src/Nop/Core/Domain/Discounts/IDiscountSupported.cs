@@ -1,5 +1,4 @@
 using Nop.Core;
-using Nop.Core.Caching;
 using Nop.Core.Domain.Catalog;
 
 namespace Nop.Core.Domain.Discounts

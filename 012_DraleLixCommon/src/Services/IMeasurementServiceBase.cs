@@ -1,0 +1,8 @@
+namespace DraleLix.Common.Services;
+
+/// <summary>
+/// A measurement service, built on MeasurementServiceBase.
+/// </summary>
+public interface IMeasurementServiceBase
+{
+}
