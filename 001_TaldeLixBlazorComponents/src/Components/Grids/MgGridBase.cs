@@ -433,7 +433,7 @@ public abstract class MgGridBase<TSignalRDataSource, TDataItem, TId, TLoggerClie
 
         // Set before the user handler runs, so handlers and OnCustomizeElement already see the
         // edit state.
-        GridEditState = e.IsNew ? MgGridEditState.Inserting : MgGridEditState.Editing;
+        GridEditState = e.IsNew ? MgGridEditState.New : MgGridEditState.Edit;
 
         await OnGridCustomizeEditModel.InvokeAsync(e);
 

@@ -39,7 +39,7 @@ public class MgGridToolbarTemplate : ComponentBase
     /// A null grid counts as editing, so the row tools hide and the save and cancel tools show
     /// rather than acting on a missing grid.
     /// </summary>
-    private bool IsEditing => Grid is null || Grid.GridEditState != GridEditStateType.None;
+    private bool IsEditing => Grid is null || Grid.GridEditState != MgGridEditState.None;
     /// <summary>
     /// Without a grid this reads as not syncing; the null case is already handled through
     /// IsEditing.
