@@ -4,7 +4,7 @@ using TaldeLix.Services.Loggers;
 
 namespace DraleLix.Common.Loggers;
 
-public class SignaRClientLogItemWriter : AcSignaRClientLogItemWriter
+public class SignaRClientLogItemWriter : AcSignaRClientLogItemWriter, IAcLogWriterClientBase
 {
     /// <summary>
     /// Defaults to all app types at Debug level.

@@ -1,5 +1,4 @@
 using TaldeLix.Blazor.Components.Components.Grids;
-using TaldeLix.Blazor.Components.Components.Utils;
 using TaldeLix.Core.Extensions;
 using TaldeLix.Utils.Extensions;
 using DraleLix.Common;
@@ -7,7 +6,6 @@ using DraleLix.Common.Dtos;
 using DraleLix.Common.Models;
 using SyvaTra.Shared.Components.Grids.GenericAttributes;
 using SyvaTra.Shared.Databases;
-using SyvaTra.Shared.Services.GridActions;
 using SyvaTra.Shared.Services.SignalRs;
 using Microsoft.AspNetCore.Components;
 

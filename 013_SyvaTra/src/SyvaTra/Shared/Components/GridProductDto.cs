@@ -1,6 +1,5 @@
 using TaldeLix.Core.Interfaces;
 using TaldeLix.Core.Loggers;
-using TaldeLix.Interfaces.SignalRs;
 using DraleLix.Common;
 using DraleLix.Common.Dtos;
 using SyvaTra.Shared.Components.Grids;

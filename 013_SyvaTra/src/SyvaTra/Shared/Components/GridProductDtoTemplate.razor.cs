@@ -12,7 +12,6 @@ using DraleLix.Common.Models;
 using SyvaTra.Shared.Components.Grids.GenericAttributes;
 using SyvaTra.Shared.Components.Grids.Products;
 using SyvaTra.Shared.Databases;
-using SyvaTra.Shared.Services.Bases;
 using SyvaTra.Shared.Services.Loggers;
 using SyvaTra.Shared.Services.SignalRs;
 using Microsoft.AspNetCore.Components;

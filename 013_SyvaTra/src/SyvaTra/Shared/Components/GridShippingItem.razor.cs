@@ -1,16 +1,13 @@
 using DevExpress.Blazor;
-using DraleLix.Common.Attributes;
 using DraleLix.Common.Dtos;
 using DraleLix.Common.Entities;
 using DraleLix.Common.Enums;
 using DraleLix.Common.Interfaces;
-using DraleLix.Common.Server.Interfaces;
 using SyvaTra.Shared.Databases;
 using SyvaTra.Shared.Extensions;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using TaldeLix.LoggerHelpers;
 using TaldeLix.Core.Extensions;
 using System.Threading.Tasks;
 using SyvaTra.Shared.Services.SignalRs;

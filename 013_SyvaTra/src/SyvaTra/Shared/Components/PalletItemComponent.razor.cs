@@ -262,7 +262,7 @@ public class PalletItemComponent<TPalletItem> : ComponentBase
         if (OrderItemPallet == null) throw new Exception("PalletItemComponent->PalletItemAuditedClick(); OrderItemPallet == null");
 
         // Declining the confirmation returns before anything is changed or posted.
-        if (!await DialogService.ShowConfirmBoxAsync("Megerősítés", "Biztoan jóváhagyja a mérést? Jóváhagyás után a mérés nem módosítható!")) return;
+        if (!await DialogService.ShowConfirmBoxAsync("Megerősítés", "Biztoan jóváhagyja a mérést? Jóváhagyás után a mérés nem módosítható!", MessageBoxRenderStyle.Info)) return;
 
         if (OnPalletItemSaveOrAuditClick != null) await OnPalletItemSaveOrAuditClick(PalletItem);
 
@@ -278,7 +278,7 @@ public class PalletItemComponent<TPalletItem> : ComponentBase
         if (responseShippingItemPallet == null)
         {
             OrderItemPallet.RevisorId = 0;
-            await DialogService.ShowMessageBoxAsync("Hiba", $"Adatok mentése sikertelen volt, ellenőrizze a mérés adatait!");
+            await DialogService.ShowMessageBoxAsync("Hiba", $"Adatok mentése sikertelen volt, ellenőrizze a mérés adatait!", MessageBoxRenderStyle.Danger);
         }
 
         // Invoked even after a failed post, with a null argument, so the handler must handle null.

@@ -1,5 +1,4 @@
 using TaldeLix.Core.Loggers;
-using TaldeLix.Interfaces.Loggers;
 using TaldeLix.Services.SignalRs;
 using DevExpress.Blazor;
 using DraleLix.Common.Dtos;

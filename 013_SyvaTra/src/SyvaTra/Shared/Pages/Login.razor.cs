@@ -1,13 +1,11 @@
 using TaldeLix.Utils.Extensions;
 using DevExpress.Blazor;
 using DraleLix.Common.Models;
-using DraleLix.Common.Repositories;
 using SyvaTra.Shared.Databases;
 using SyvaTra.Shared.Services;
 using SyvaTra.Shared.Services.Loggers;
 using SyvaTra.Shared.Services.SignalRs;
 using Mango.Nop.Core.Dtos;
-using Mango.Nop.Core.Enums;
 using Mango.Nop.Core.Loggers;
 using Mango.Nop.Core.Models;
 using Microsoft.AspNetCore.Components;

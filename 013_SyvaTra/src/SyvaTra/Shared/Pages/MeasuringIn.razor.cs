@@ -1,5 +1,3 @@
-using TaldeLix.Blazor.Components.Controls.ComboBoxes;
-using TaldeLix.Blazor.Components.Toaster;
 using TaldeLix.Utils.Extensions;
 using DevExpress.Blazor;
 using DraleLix.Common;
@@ -13,7 +11,6 @@ using SyvaTra.Shared.Models;
 using SyvaTra.Shared.Services;
 using SyvaTra.Shared.Services.Loggers;
 using SyvaTra.Shared.Services.SignalRs;
-using SyvaTra.Shared.Services.Wrappers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Mango.Nop.Core.Loggers;
@@ -22,7 +19,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TaldeLix.Core.Extensions;
-using TaldeLix.Core.Interfaces.Loggers;
 using TaldeLix.Core.Loggers;
 using DevExpress.Blazor.Internal;
 

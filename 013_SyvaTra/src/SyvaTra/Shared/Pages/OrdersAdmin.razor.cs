@@ -69,7 +69,7 @@ public class OrdersAdmin : ComponentBase
 
         if (ProductDtos == null || !ProductDtos.Any() || forceReload)
         {
-            var productDtoResult = await Database.ProductDtoTable.LoadDataAsync(dbIsMorePriority: !forceReload);
+            var productDtoResult = await Database.ProductDtoTable.LoadDataAsync(onlyIfEmpty: !forceReload);
             // The old collection is replaced by a new instance, so the grids receive a new
             // reference on the next render.
             ProductDtos = new AcObservableCollection<ProductDto>(productDtoResult);

@@ -1,15 +1,13 @@
 using TaldeLix.Core.Extensions;
 using TaldeLix.Core.Loggers;
 using TaldeLix.Services.SignalRs;
-using DraleLix.Common.Attributes;
-using DraleLix.Common.Constants;
 using DraleLix.Common.Dtos;
 using DraleLix.Common.Entities;
-using DraleLix.Common.Extensions;
 using DraleLix.Common.Interfaces;
 using DraleLix.Common.Models;
 using SyvaTra.Shared.Databases;
 using SyvaTra.Shared.Services.Loggers;
+using DraleLix.Common.SignalRs;
 using DraleLix.Common;
 using Mango.Nop.Core.Models;
 using Nop.Core.Domain.Common;

@@ -1,14 +1,10 @@
-using TaldeLix.Blazor.Components.Services.Messages;
 using TaldeLix.Core.Helpers;
 using TaldeLix.Core.Interfaces;
 using DevExpress.Blazor;
 using DraleLix.Common.Dtos;
 using SyvaTra.Shared.Databases;
-using SyvaTra.Shared.Helpers;
-using SyvaTra.Shared.Http;
 using SyvaTra.Shared.Services.Loggers;
 using SyvaTra.Shared.Services.SignalRs;
-using SyvaTra.Shared.Services.WebSockets;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 

@@ -1,6 +1,7 @@
 using TaldeLix.Utils.Extensions;
 using DevExpress.Blazor;
 using DraleLix.Common.Dtos;
+using Mango.Nop.Core.Dtos;
 using DraleLix.Common.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Nop.Core.Domain.Catalog;

@@ -1,7 +1,6 @@
 using TaldeLix.Blazor.Components.Components.Grids;
 using TaldeLix.Core.Extensions;
 using TaldeLix.Core.Loggers;
-using TaldeLix.Models.Server.LogMessages;
 using Microsoft.AspNetCore.Components;
 using DevExpress.Blazor;
 using System.Collections.Concurrent;

@@ -1,5 +1,4 @@
 using DevExpress.Blazor;
-using DraleLix.Common.Constants;
 using DraleLix.Common.Dtos;
 using DraleLix.Common.Interfaces;
 using DraleLix.Common.Models;
@@ -7,12 +6,9 @@ using SyvaTra.Shared.Databases;
 using SyvaTra.Shared.Services.Loggers;
 using SyvaTra.Shared.Services.SignalRs;
 using TaldeLix.Blazor.Components.Services;
-using TaldeLix.Blazor.Components.Services.Grids;
 using TaldeLix.Core.Consts;
 using TaldeLix.Core.Extensions;
 using TaldeLix.Core.Loggers;
-using TaldeLix.Models.Server.LogMessages;
-using TaldeLix.Services.SignalRs.MessagePackHubs;
 using TaldeLix.Utils.Extensions;
 using Microsoft.AspNetCore.Components;
 using System.Collections.Concurrent;

@@ -3,7 +3,6 @@ using DraleLix.Common.Entities;
 using DraleLix.Common.Interfaces;
 using SyvaTra.Shared.Databases;
 using TaldeLix.Utils.Extensions;
-using SyvaTra.Shared.Helpers;
 using Microsoft.AspNetCore.Components;
 
 namespace SyvaTra.Shared.Components.Grids.ShippingDocuments;
