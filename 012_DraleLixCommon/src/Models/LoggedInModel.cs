@@ -28,6 +28,10 @@ public class LoggedInModel
     public Func<int, Task<List<CustomerRole>>>? GetRolesFunc { get; set; }
     public List<CustomerRole> CustomerRoles { get; private set; } = [];
     public List<CustomerDto> MeasuringUsers { get; set; } = [];
+    /// <summary>
+    /// The server's answer to the last login attempt, with its ErrorMessage when it was refused.
+    /// </summary>
+    public MgLoginModelResponse? LoginModelResponse { get; private set; }
 
     /// <summary>
     /// With no credential store, auto-login always returns false, and saving or clearing
@@ -71,7 +75,7 @@ public class LoggedInModel
         // first to switch user.
         if (IsLoggedIn || LoginFunc == null) return IsLoggedIn;
 
-        var loginModelResponse = await LoginFunc(email, password);
+        var loginModelResponse = LoginModelResponse = await LoginFunc(email, password);
 
         if (loginModelResponse is { IsSuccesLogin: true })
         {

@@ -89,6 +89,7 @@ public partial class Login : ComponentBase
         {
             _rolesText = string.Join("; ", LoggedInModel.CustomerRoles.Select(x => x.Name));
         }
+        else LoginModelResponse = LoggedInModel.LoginModelResponse ?? LoginModelResponse;
 
         // Runs whether or not login succeeded, so the cascading style updates in both cases.
         await UpdateStyle.InvokeAsync();
