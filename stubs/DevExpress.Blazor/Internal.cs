@@ -95,8 +95,8 @@ public static class DxInput
             b.OpenElement(10, "option");
             b.AddAttribute(11, "value", i);
             b.AddAttribute(12, "selected", multiple && selected(items[i]));
-            if (template?.Invoke(items[i]) is { } fragment) b.AddContent(13, fragment);
-            else b.AddContent(14, GetValue(items[i], textField)?.ToString());
+            // An option holds text only, so item templates are not rendered inside it.
+            b.AddContent(14, GetValue(items[i], textField)?.ToString());
             b.CloseElement();
         }
         b.CloseElement();

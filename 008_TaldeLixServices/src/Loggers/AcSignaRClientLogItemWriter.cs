@@ -51,9 +51,11 @@ public class AcSignaRClientLogItemWriter : AcLogItemWriterBase<AcLogItemClient>
         // unchanged.
         logItem.TimeStampUtc = logItem.TimeStampUtc.ToUniversalTime();
 
-        await StartConnection();
+        // Items are dropped silently when the connection cannot be made or did not reach Connected;
+        // this method is async void, so a failed start must not escape it.
+        try { await StartConnection(); }
+        catch (Exception) { return; }
 
-        // Items are dropped silently when the connection did not reach Connected.
         if (_hubConnection.State != HubConnectionState.Connected) return;
         // "AddLogItem" must match the hub method name on the server.
         TaskHelper.Forget(_hubConnection.SendAsync("AddLogItem", logItem));
