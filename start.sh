@@ -6,8 +6,8 @@ cd "$(dirname "$0")"
 SERVER_URL=${SERVER_URL:-http://127.0.0.1:5100}
 WEB_URL=${WEB_URL:-http://127.0.0.1:5000}
 
-dotnet build stubs/DraleLixServer/DraleLixServer.csproj -v q -nologo
-dotnet build 013_SyvaTra/src/SyvaTra.Web/SyvaTra.Web.csproj -v q -nologo
+dotnet build stubs/DraleLixServer/DraleLixServer.csproj -nologo -v q -clp:ErrorsOnly
+dotnet build 013_SyvaTra/src/SyvaTra.Web/SyvaTra.Web.csproj -nologo -v q -clp:ErrorsOnly
 
 dotnet run --no-build --project stubs/DraleLixServer -- --urls "$SERVER_URL" &
 server=$!
