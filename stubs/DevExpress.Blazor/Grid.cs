@@ -353,7 +353,8 @@ public class DxGrid : DxComponentBase, IGrid
                 b.AddAttribute(30, "style", cellArgs.Style);
                 if (c is not DxGridDataColumn d)
                 {
-                    DxInput.Button(b, 31, "Edit", On(() => StartEditRowAsync(index)));
+                    // The click focuses the row before its edit starts (the row's own click comes after it).
+                    DxInput.Button(b, 31, "Edit", On(async () => { await FocusAsync(index); await StartEditRowAsync(index); }));
                     DxInput.Button(b, 32, "Delete", On(() => ShowRowDeleteConfirmation(index)));
                 }
                 else if (d.CellDisplayTemplate != null) b.AddContent(33, d.CellDisplayTemplate(new(row, DisplayText(d, row))));

@@ -22,7 +22,23 @@ public abstract class DxGridColumn : DxComponentBase, IGridColumn, IDisposable
     [Parameter] public bool Visible { get; set; } = true;
     [Parameter] public string? Width { get; set; }
 
+    bool? _declaredVisible;
+
     protected override void OnInitialized() => Grid?.AddColumn(this);
+
+    /// <summary>
+    /// Visible set in code (the column chooser, a layout, the page) stays when the grid renders
+    /// again, until the declared value changes.
+    /// </summary>
+    public override Task SetParametersAsync(ParameterView parameters)
+    {
+        var visible = Visible;
+        var hasDeclared = parameters.TryGetValue<bool>(nameof(Visible), out var declared);
+        var task = base.SetParametersAsync(parameters);
+        if (hasDeclared && declared == _declaredVisible) Visible = visible;
+        if (hasDeclared) _declaredVisible = declared;
+        return task;
+    }
 
     public void Dispose() => Grid?.RemoveColumn(this);
 }

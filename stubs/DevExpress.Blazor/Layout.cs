@@ -168,7 +168,7 @@ public class DxSplitterPane : DxComponentBase
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", CssClass);
-        builder.AddAttribute(2, "style", Size == null ? "flex:1 1 0;min-width:0" : $"flex:0 0 {Size}");
+        builder.AddAttribute(2, "style", Size == null ? "flex:1 1 0;min-width:0;overflow:auto" : $"flex:0 0 {Size};overflow:auto");
         builder.AddContent(3, ChildContent);
         builder.CloseElement();
     }

@@ -107,9 +107,7 @@ public static class DraleLixServerApp
         <body>
         <h3>Image text extraction</h3>
         <p>This is the stand-in back-office server: it does not read shipping documents from images.</p>
-        <p>Upload the shipping document as JSON in the shipping documents grid instead: a list of partners
-        (Name, TaxId, ...), each with its ShippingDocuments (ShippingDate, DocumentIdNumber, ...) and their
-        ShippingItems (ProductId, Name, QuantityOnDocument, NetWeightOnDocument, MeasuringCount, ...).</p>
+        <p>Add the documents and their items in the shipping documents and shipping items grids.</p>
         </body></html>
         """;
 }

@@ -76,39 +76,55 @@ public class OrderHandlers(DraleLixStore store, DraleLixPushService push)
     [SignalR(SignalRTags.GetPendingOrderDtos)] public List<OrderDto> GetPendingOrderDtos() => store.Orders.Where(DraleLixStore.IsPending).ToList();
     [SignalR(SignalRTags.GetAllOrderDtoByProductId)] public List<OrderDto> GetAllOrderDtoByProductId(int productId) => store.Orders.Where(x => x.OrderItemDtos.Any(i => i.ProductId == productId)).ToList();
 
-    /// <summary>Pending orders received from lastDaysCount days ago on (later ones included).</summary>
+    /// <summary>
+    /// The orders to be received from lastDaysCount days ago on (later ones included), closed ones
+    /// too: the page filters them by status (Audited) and shows a closed order as closed. Cancelled
+    /// and deleted orders are left out.
+    /// </summary>
     [SignalR(SignalRTags.GetPendingOrderDtosForMeasuring)]
     public List<OrderDto> GetPendingOrderDtosForMeasuring(int lastDaysCount)
-        => store.Orders.Where(x => DraleLixStore.IsPending(x) && x.DateOfReceiptOrCreated.Date >= DateTime.Today.AddDays(-lastDaysCount)).ToList();
+        => store.Orders.Where(x => (DraleLixStore.IsPending(x) || x is { Deleted: false, IsComplete: true })
+                                   && x.DateOfReceiptOrCreated.Date >= DateTime.Today.AddDays(-lastDaysCount)).ToList();
 
-    /// <summary>The first user to start measuring an order owns it; the order goes to the others (500, 5).</summary>
-    [SignalR(SignalRTags.StartMeasuring, SignalRTags.SendOrderChanged, SendToClientType.Others)]
+    /// <summary>
+    /// The first user to start measuring an open order owns it; the order goes to the others (500, 5).
+    /// An order that another user owns, a closed or an unknown one answers null.
+    /// </summary>
+    [SignalR(SignalRTags.StartMeasuring)]
     public OrderDto? StartMeasuring(int orderId, int userId)
     {
         var order = store.Orders.Find(x => x.Id == orderId);
-        if (order is { MeasurementOwnerId: 0 })
+        if (!DraleLixStore.IsPending(order)) return null;
+        if (order!.MeasurementOwnerId == 0)
         {
             store.SetAttribute(nameof(Order), orderId, nameof(OrderDto.MeasurementOwnerId), userId);
-            Notify($"Mérés elindítva: {order.CustomOrderNumber}", order);
+            Changed($"Mérés elindítva: {order.CustomOrderNumber}", order);
         }
-        return order;
+        return order.MeasurementOwnerId == userId ? order : null;
     }
 
-    /// <summary>A revisor closes a measured order; the order goes to the others (500, 5).</summary>
-    [SignalR(SignalRTags.SetOrderStatusToComplete, SignalRTags.SendOrderChanged, SendToClientType.Others)]
+    /// <summary>
+    /// A revisor closes a measured order; the order goes to the others (500, 5). An order that
+    /// isn't measured yet (or is closed already) answers null and nothing is pushed.
+    /// </summary>
+    [SignalR(SignalRTags.SetOrderStatusToComplete)]
     public OrderDto? SetOrderStatusToComplete(int orderId, int revisorId)
     {
         var order = store.Orders.Find(x => x.Id == orderId);
-        if (order is not { IsMeasured: true }) return null;
+        if (order is not { IsMeasured: true } || !DraleLixStore.IsPending(order)) return null;
 
         order.OrderStatus = OrderStatus.Complete;
         store.SetAttribute(nameof(Order), orderId, nameof(OrderDto.RevisorId), revisorId);
-        Notify($"Rendelés jóváhagyva: {order.CustomOrderNumber}", order);
+        Changed($"Rendelés jóváhagyva: {order.CustomOrderNumber}", order);
         return order;
     }
 
-    private void Notify(string message, OrderDto order)
-        => push.SendToOthers(SignalRTags.NotificationReceived, new SignalRMessageToClientWithText<OrderDto>(message, order));
+    /// <summary>The changed order (500) and the toast about it (5) go to the others.</summary>
+    private void Changed(string message, OrderDto order)
+    {
+        push.SendToOthers(SignalRTags.SendOrderChanged, order);
+        push.SendToOthers(SignalRTags.NotificationReceived, new SignalRMessageToClientWithText<OrderDto>(message, order));
+    }
 
     #endregion
 
@@ -127,9 +143,9 @@ public class OrderHandlers(DraleLixStore store, DraleLixPushService push)
 
     /// <summary>
     /// Upserts a weighed pallet (a RevisorId marks it audited); the pallet (503) and its order item
-    /// (501) go to the others.
+    /// (501) go to the others. A pallet of an unknown order item answers null and nothing is pushed.
     /// </summary>
-    [SignalR(SignalRTags.AddOrUpdateMeasuredOrderItemPallet, SignalRTags.SendOrderItemPalletChanged, SendToClientType.Others)]
+    [SignalR(SignalRTags.AddOrUpdateMeasuredOrderItemPallet)]
     public OrderItemPallet? AddOrUpdateMeasuredOrderItemPallet(OrderItemPallet orderItemPallet)
     {
         var item = store.OrderItems.Find(x => x.Id == orderItemPallet.OrderItemId);
@@ -137,8 +153,10 @@ public class OrderHandlers(DraleLixStore store, DraleLixPushService push)
 
         orderItemPallet.SetupCustomItemPalletMeauringValues(item.IsMeasurable);
         store.Save(store.OrderItemPallets, orderItemPallet);
+        var saved = DraleLixStore.Detached(orderItemPallet);
+        push.SendToOthers(SignalRTags.SendOrderItemPalletChanged, saved);
         push.SendToOthers(SignalRTags.SendOrderItemChanged, item);
-        return DraleLixStore.Detached(orderItemPallet);
+        return saved;
     }
 
     #endregion

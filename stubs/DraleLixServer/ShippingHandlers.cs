@@ -2,6 +2,7 @@
 // shippings admin (partners, shippings, documents, items, pallets).
 
 using DraleLix.Common.Entities;
+using DraleLix.Common.Enums;
 using DraleLix.Common.Models;
 using DraleLix.Common.SignalRs;
 using TaldeLix.Core.Extensions;
@@ -98,6 +99,24 @@ public class ShippingHandlers(DraleLixStore store)
         return document;
     }
 
+    /// <summary>
+    /// Removes a document whose items' measuring has not started, with those items; answers the
+    /// removed document (null, and nothing removed, otherwise).
+    /// </summary>
+    [SignalR(SignalRTags.RemoveShippingDocument)]
+    public ShippingDocument? RemoveShippingDocument(ShippingDocument document)
+    {
+        var stored = store.ShippingDocuments.Find(x => x.Id == document.Id);
+        if (stored == null || stored.ShippingItems!.Any(x => x.MeasuringStatus != MeasuringStatus.NotStarted)) return null;
+
+        store.ShippingItemPallets.RemoveAll(x => stored.ShippingItems!.Any(i => i.Id == x.ShippingItemId));
+        store.ShippingItems.RemoveAll(x => x.ShippingDocumentId == stored.Id);
+        store.ShippingDocuments.Remove(stored);
+        store.Relink();
+        DraleLixStore.RollUpShippingDocument(stored);
+        return stored;
+    }
+
     #endregion
 
     #region Shipping items
@@ -111,12 +130,33 @@ public class ShippingHandlers(DraleLixStore store)
     [SignalR(SignalRTags.UpdateShippingItem)] public ShippingItem UpdateShippingItem(ShippingItem item) => SaveItem(item);
     [SignalR(SignalRTags.UpdateMeasuredShippingItem)] public ShippingItem UpdateMeasuredShippingItem(ShippingItem item) => SaveItem(item);
 
-    /// <summary>Stores the item as edited (measured values included); its document and shipping follow.</summary>
+    /// <summary>
+    /// Stores the item as edited (measured values included), measurable as its product is; its
+    /// document and shipping follow.
+    /// </summary>
     private ShippingItem SaveItem(ShippingItem item)
     {
+        item.IsMeasurable = store.Products.Find(x => x.Id == item.ProductId)?.IsMeasurable ?? item.IsMeasurable;
         store.Save(store.ShippingItems, item);
         DraleLixStore.RollUpShippingDocument(item.ShippingDocument);
         return item;
+    }
+
+    /// <summary>
+    /// Removes an item whose measuring has not started; answers the removed item (null, and
+    /// nothing removed, otherwise). Its document and shipping follow.
+    /// </summary>
+    [SignalR(SignalRTags.RemoveShippingItem)]
+    public ShippingItem? RemoveShippingItem(ShippingItem item)
+    {
+        var stored = store.ShippingItems.Find(x => x.Id == item.Id);
+        if (stored == null || stored.MeasuringStatus != MeasuringStatus.NotStarted) return null;
+
+        store.ShippingItemPallets.RemoveAll(x => x.ShippingItemId == stored.Id);
+        store.ShippingItems.Remove(stored);
+        store.Relink();
+        DraleLixStore.RollUpShippingDocument(stored.ShippingDocument);
+        return stored;
     }
 
     #endregion

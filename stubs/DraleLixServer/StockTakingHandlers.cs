@@ -38,7 +38,10 @@ public class StockTakingHandlers(DraleLixStore store)
     public StockTakingItem? RefreshStockTakingItem(int stockTakingItemId)
     {
         var item = store.StockTakingItems.Find(x => x.Id == stockTakingItemId);
-        if (item != null) store.RefreshInProcessOrdersQuantity(item);
+        if (item == null) return null;
+
+        store.RefreshInProcessOrdersQuantity(item);
+        item.Modified = DateTime.UtcNow;
         return item;
     }
 
@@ -71,6 +74,7 @@ public class StockTakingHandlers(DraleLixStore store)
         pallet.SetupCustomItemPalletMeauringValues(item.IsMeasurable);
         store.Save(store.StockTakingItemPallets, pallet);
         DraleLixStore.RecomputeStockTakingItem(item);
+        item.Modified = DateTime.UtcNow;
         return DraleLixStore.Detached(pallet);
     }
 }

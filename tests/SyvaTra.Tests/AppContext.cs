@@ -10,6 +10,10 @@ using SyvaTra.Shared.Layout;
 using SyvaTra.Web;
 using TaldeLix.Core.Consts;
 
+// The client reads the static DraleLixConstClient.BaseUrl when it is created: the test classes,
+// each with its own server, run one after the other so that each client reaches its own server.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SyvaTra.Tests;
 
 /// <summary>

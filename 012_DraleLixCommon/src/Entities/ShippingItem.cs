@@ -64,10 +64,10 @@ public class ShippingItem: MgEntityBase, IShippingItem
     #region Calculated properties
     
     /// <summary>
-    /// A finished flag wins; otherwise any pallet in Started state marks the item started. Pallets
-    /// not loaded count as not started.
+    /// A finished flag wins; otherwise any saved pallet (started or already measured) marks the
+    /// item started. Pallets not loaded count as not started.
     /// </summary>
-    [NotColumn, NotMapped, JsonIgnore, System.Text.Json.Serialization.JsonIgnore] public MeasuringStatus MeasuringStatus => IsMeasured ? MeasuringStatus.Finnished : ShippingItemPallets?.Any(oip => oip.MeasuringStatus == MeasuringStatus.Started) == true ? MeasuringStatus.Started : MeasuringStatus.NotStarted;
+    [NotColumn, NotMapped, JsonIgnore, System.Text.Json.Serialization.JsonIgnore] public MeasuringStatus MeasuringStatus => IsMeasured ? MeasuringStatus.Finnished : ShippingItemPallets?.Any(oip => oip.MeasuringStatus >= MeasuringStatus.Started) == true ? MeasuringStatus.Started : MeasuringStatus.NotStarted;
     /// <summary>
     /// Example: count 1, quantity 20, weights 0 is valid only while IsMeasurable is false.
     /// </summary>

@@ -39,6 +39,7 @@ public class SignalRTags : AcSignalRTags
     public const int AddShippingItem = 55;
     public const int UpdateShippingItem = 56;
     public const int UpdateMeasuredShippingItem = 57;
+    public const int RemoveShippingItem = 58;
 
     public const int GetShippingDocuments = 60;
     public const int GetShippingDocumentById = 61;
@@ -47,6 +48,7 @@ public class SignalRTags : AcSignalRTags
     public const int GetShippingDocumentsByPartnerId = 64;
     public const int AddShippingDocument = 65;
     public const int UpdateShippingDocument = 66;
+    public const int RemoveShippingDocument = 67;
 
     public const int GetMeasuringUsers = 70;
     public const int GetCustomerDtoById = 71;

@@ -255,6 +255,8 @@ public abstract class MgGridBase<TSignalRDataSource, TDataItem, TId, TLoggerClie
 
     private void SetWorkingReferenceList(AcObservableCollection<TDataItem>? referenceList)
     {
+        // Like the data source, no list keeps the current one: the grid goes on showing its rows.
+        if (referenceList == null) return;
         _dataSource?.SetWorkingReferenceList(referenceList);
         SetGridData(referenceList);
     }

@@ -758,8 +758,21 @@ public static class AcBinaryDeserializer
 
                 if (peekCode != CodeObject)
                 {
+                    // A reference to an item read earlier (nested in another one) is matched by
+                    // its ID like a full item, so a reload does not add it a second time.
                     var value = ReadValue(ref context, elementType, nextDepth);
-                    if (value != null) existingList.Add(value);
+                    if (value == null) continue;
+                    var valueId = elementType.IsInstanceOfType(value) ? idGetter(value) : null;
+                    if (valueId != null && !JsonUtilities.IsDefaultValue(in valueId, in idType))
+                    {
+                        seenIds?.Add(valueId);
+                        if (existingById != null && existingById.TryGetValue(valueId, out var matchingValue))
+                        {
+                            if (!ReferenceEquals(value, matchingValue)) CopyProperties(value, matchingValue, metadata);
+                            continue;
+                        }
+                    }
+                    existingList.Add(value);
                     continue;
                 }
 

@@ -26,15 +26,6 @@ namespace SyvaTra.Shared.Components
 
 	#region ==================================== Lifecycle ====================================
 
-		/// <summary>
-		/// Only the main grid loads its own rows; a detail grid shows whatever list its parent
-		/// passes in.
-		/// </summary>
-		protected override async Task OnInitializedAsync()
-		{
-			await this.ReloadDataFromDb();
-		}
-
 		public MgGridBase gridOrderItemPallet = null!;
 		private async Task ReloadDataFromDb(bool forceReload = false)
 		{
@@ -74,9 +65,20 @@ namespace SyvaTra.Shared.Components
 			}
 		}
 
-		protected override Task OnAfterRenderAsync(bool firstRender)
+		/// <summary>
+		/// Only the main grid loads its own rows; a detail grid shows whatever list its parent
+		/// passes in. The load runs after the first render, once @ref has set the grid whose
+		/// product columns it may show.
+		/// </summary>
+		protected override async Task OnAfterRenderAsync(bool firstRender)
 		{
-			return base.OnAfterRenderAsync(firstRender);
+			if (firstRender && IsMasterGrid)
+			{
+				await this.ReloadDataFromDb();
+				StateHasChanged();
+			}
+
+			await base.OnAfterRenderAsync(firstRender);
 		}
 
 	#endregion ==================================== Lifecycle ====================================

@@ -153,8 +153,9 @@ public class MgGridBase : DxGrid, IMgGridBase
             ShowFilterRow = IsMasterGrid;
             FilterMenuButtonDisplayMode = IsMasterGrid ? GridFilterMenuButtonDisplayMode.Always : GridFilterMenuButtonDisplayMode.Never;
 
-            DetailRowDisplayMode = IsMasterGrid ? GridDetailRowDisplayMode.Never : GridDetailRowDisplayMode.Always;
-            DetailExpandButtonDisplayMode = IsMasterGrid ? GridDetailExpandButtonDisplayMode.Never : GridDetailExpandButtonDisplayMode.Always;
+            // Detail templates render only for master grids: those open their rows by the button.
+            DetailRowDisplayMode = IsMasterGrid ? GridDetailRowDisplayMode.Auto : GridDetailRowDisplayMode.Never;
+            DetailExpandButtonDisplayMode = IsMasterGrid ? GridDetailExpandButtonDisplayMode.Auto : GridDetailExpandButtonDisplayMode.Never;
 
             TextWrapEnabled = false;
             AllowSelectRowByClick = true;

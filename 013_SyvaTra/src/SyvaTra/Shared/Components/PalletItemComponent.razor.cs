@@ -169,13 +169,15 @@ public class PalletItemComponent<TPalletItem> : ComponentBase
         builder.CloseComponent();
     }
 
-    protected override async Task OnInitializedAsync()
-    {
-        // Computed only at initialization and after edits, not when parameters change, so a new
-        // PalletItem parameter keeps the old button state until the next edit.
-        BtnSaveEnabled = GetBtnSaveEnabled();
+    private TPalletItem? _btnSavePalletItem;
 
-        await base.OnInitializedAsync();
+    protected override void OnParametersSet()
+    {
+        // Computed for each pallet passed in (the page reuses this component when another item is
+        // picked) and after edits; not on every re-render, so a save in progress stays disabled.
+        if (ReferenceEquals(_btnSavePalletItem, PalletItem)) return;
+        _btnSavePalletItem = PalletItem;
+        BtnSaveEnabled = GetBtnSaveEnabled();
     }
 
     private string? GetOrderItemPalletsCssClassNames(string fieldName)

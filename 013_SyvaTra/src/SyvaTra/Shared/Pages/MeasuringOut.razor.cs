@@ -141,9 +141,15 @@ namespace SyvaTra.Shared.Pages
 								// The selected order is updated in place, so the Measuring tab
 								// keeps the same bound instance.
 								if (SelectedOrder?.Id == orderDto.Id)
+								{
 									orderDto.CopyTo(SelectedOrder);
+									PrepareOrderItemDtos(SelectedOrder);
+								}
 								else
+								{
+									PrepareOrderItemDtos(orderDto);
 									SelectedDayOrders?.UpdateCollection(orderDto);
+								}
 							}
 
 							await InvokeAsync(StateHasChanged);
@@ -192,11 +198,11 @@ namespace SyvaTra.Shared.Pages
 							orderItemPallet.OrderItemDto = currentOrderItem;
 							var lastPalletItemIndex = currentOrderItem.OrderItemPallets.Count;
 							// A new, unsaved pallet row (Id 0) is kept last, so a pushed saved
-							// pallet goes in just before it. For example, with [saved, new] the
-							// count is 2 and the pallet is inserted at index 1, giving [saved,
-							// pushed, new]. This relies on PrepareOrderItemDtos leaving at least
-							// one row per item.
-							if (currentOrderItem.OrderItemPallets[lastPalletItemIndex - 1].Id == 0)
+							// pallet that isn't listed yet goes in just before it. For example,
+							// with [saved, new] the count is 2 and the pallet is inserted at index
+							// 1, giving [saved, pushed, new]; a listed one is replaced. This relies
+							// on PrepareOrderItemDtos leaving at least one row per item.
+							if (currentOrderItem.OrderItemPallets[lastPalletItemIndex - 1].Id == 0 && currentOrderItem.OrderItemPallets.All(x => x.Id != orderItemPallet.Id))
 								currentOrderItem.OrderItemPallets.Insert(lastPalletItemIndex - 1, orderItemPallet);
 							else
 								currentOrderItem.OrderItemPallets.UpdateCollection(orderItemPallet);
@@ -232,7 +238,8 @@ namespace SyvaTra.Shared.Pages
 		{
 			LoadingPanelVisible = true;
 			_lastDaysCount = lastDaysCount;
-			SelectedDate = dateTime;
+			// The day alone: the 500 handler compares it with the pushed order's day.
+			SelectedDate = dateTime.Date;
 			
 			// The server returns pending orders for the last N days. Only orders this user may
 			// measure are kept, sorted by receipt time.

@@ -59,7 +59,7 @@ public class OrdersAdmin : ComponentBase
 
     /// <summary>
     /// Products are fetched only when the collection is empty or a reload is forced; otherwise the
-    /// loaded list is kept. A forced reload passes dbIsMorePriority as false.
+    /// loaded list is kept. A forced reload passes onlyIfEmpty as false.
     /// </summary>
     private async Task ReloadDataFromDb(bool forceReload = false)
     {
@@ -160,8 +160,9 @@ public class OrdersAdmin : ComponentBase
                 {
                     pageBuilder.OpenComponent<GridDetailOrderItemDto>(36);
                     pageBuilder.AddComponentParameter(37, "OrderItemDtos", OrderItemDtos);
-                    // This is the same ProductDtos instance the products tab receives.
-                    pageBuilder.AddComponentParameter(38, "ProductDtos", ProductDtos);
+                    // The loaded product table itself: the products tab's grid takes ProductDtos as its
+                    // working list and empties it when it moves to another list.
+                    pageBuilder.AddComponentParameter(38, "ProductDtos", Database.ProductDtoTable);
                     pageBuilder.AddComponentParameter(39, "IsMasterGrid", true);
                     pageBuilder.CloseComponent();
                 }));

@@ -1,6 +1,7 @@
 using DevExpress.Blazor;
 using DraleLix.Common.Entities;
 using DraleLix.Common.Interfaces;
+using DraleLix.Common.SignalRs;
 using SyvaTra.Shared.Databases;
 using TaldeLix.Utils.Extensions;
 using Microsoft.AspNetCore.Components;
@@ -19,6 +20,8 @@ public class GridShippingDocumentBase : DraleLixGridBase<ShippingDocument>, IGri
     {
         AddMessageTag = 65;
         UpdateMessageTag = 66;
+        // The toolbar offers delete only for a document whose items are all unmeasured.
+        RemoveMessageTag = SignalRTags.RemoveShippingDocument;
     }
 
     protected override async Task OnInitializedAsync()

@@ -47,6 +47,8 @@ public class GridShippingDocumentInfoPanel : ComponentBase
                         // columns.
                         if (ctx.DataItem is ShippingDocument shippingDocument && !ctx.IsEditMode)
                         {
+                            // A document just added holds no item list yet.
+                            var shippingItems = shippingDocument.ShippingItems ?? [];
                             __builder2.OpenElement(3, "table");
                             __builder2.AddAttribute(4, "class", "table table-sm table-bordered table-striped");
                             __builder2.AddAttribute(5, "style", "margin-top: 35px;");
@@ -58,7 +60,7 @@ public class GridShippingDocumentInfoPanel : ComponentBase
                             __builder2.OpenElement(8, "tbody");
                             // One row per item. With no items, only the header and a totals row of
                             // zeros are rendered.
-                            foreach (ShippingItem shippingItem in shippingDocument.ShippingItems)
+                            foreach (ShippingItem shippingItem in shippingItems)
                             {
                                 __builder2.OpenElement(9, "tr");
                                 __builder2.OpenElement(10, "td");
@@ -101,12 +103,12 @@ public class GridShippingDocumentInfoPanel : ComponentBase
                             __builder2.AddAttribute(37, "class", "text-end");
                             // Totals are recomputed from ShippingItems on every render, so they
                             // always match the rows shown above.
-                            __builder2.AddContent(38, shippingDocument.ShippingItems.Sum((ShippingItem x) => x.PalletsOnDocument));
+                            __builder2.AddContent(38, shippingItems.Sum((ShippingItem x) => x.PalletsOnDocument));
                             __builder2.CloseElement();
                             __builder2.AddMarkupContent(39, "\r\n\t\t\t\t\t\t");
                             __builder2.OpenElement(40, "td");
                             __builder2.AddAttribute(41, "class", "text-end");
-                            __builder2.AddContent(42, shippingDocument.ShippingItems.Sum((ShippingItem x) => x.QuantityOnDocument));
+                            __builder2.AddContent(42, shippingItems.Sum((ShippingItem x) => x.QuantityOnDocument));
                             __builder2.CloseElement();
                             __builder2.AddMarkupContent(43, "\r\n\t\t\t\t\t\t");
                             __builder2.OpenElement(44, "td");
@@ -114,12 +116,12 @@ public class GridShippingDocumentInfoPanel : ComponentBase
                             // Only the totals are rounded, to one decimal. For example, 10.26 +
                             // 5.1 = 15.36 is shown as 15.4, while each item cell shows its raw
                             // value.
-                            __builder2.AddContent(46, double.Round(shippingDocument.ShippingItems.Sum((ShippingItem x) => x.NetWeightOnDocument), 1));
+                            __builder2.AddContent(46, double.Round(shippingItems.Sum((ShippingItem x) => x.NetWeightOnDocument), 1));
                             __builder2.CloseElement();
                             __builder2.AddMarkupContent(47, "\r\n\t\t\t\t\t\t");
                             __builder2.OpenElement(48, "td");
                             __builder2.AddAttribute(49, "class", "text-end");
-                            __builder2.AddContent(50, double.Round(shippingDocument.ShippingItems.Sum((ShippingItem x) => x.GrossWeightOnDocument), 1));
+                            __builder2.AddContent(50, double.Round(shippingItems.Sum((ShippingItem x) => x.GrossWeightOnDocument), 1));
                             __builder2.CloseElement();
                             __builder2.CloseElement();
                             __builder2.CloseElement();
@@ -128,6 +130,17 @@ public class GridShippingDocumentInfoPanel : ComponentBase
                     }
                     return;
                 } as Microsoft.AspNetCore.Components.RenderFragment));
+        // The preview of the document's file, below the panel whichever row is shown, so it is in
+        // place before the first row is picked: pdfViewer.renderPdfs fills pdfContainer once the
+        // container is visible and a path has been chosen.
+        __builder.AddAttribute(51, "FooterTemplate", (RenderFragment<InfoPanelContext>)(_ => footer =>
+        {
+            footer.OpenComponent<MgLazyLoadContent>(52);
+            footer.AddComponentParameter(53, "OnContentVisible", EventCallback.Factory.Create(this, OnPdfContainerVisibleAsync));
+            footer.AddComponentParameter(54, "ChildContent", (RenderFragment)(content => content.AddMarkupContent(55, "<div id=\"pdfContainer\"></div>")));
+            footer.AddComponentReferenceCapture(56, value => _lazyContentRef = (MgLazyLoadContent)value);
+            footer.CloseComponent();
+        }));
         __builder.CloseComponent();
     }
 

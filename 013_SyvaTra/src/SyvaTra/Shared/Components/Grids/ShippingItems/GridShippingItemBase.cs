@@ -1,6 +1,7 @@
 using DevExpress.Blazor;
 using DraleLix.Common.Entities;
 using DraleLix.Common.Interfaces;
+using DraleLix.Common.SignalRs;
 using SyvaTra.Shared.Databases;
 using TaldeLix.Utils.Extensions;
 using Microsoft.AspNetCore.Components;
@@ -19,6 +20,8 @@ public class GridShippingItemBase : DraleLixGridBase<ShippingItem>, IGrid
     {
         AddMessageTag = 55;
         UpdateMessageTag = 56;
+        // The toolbar offers delete only for an item whose measuring has not started.
+        RemoveMessageTag = SignalRTags.RemoveShippingItem;
     }
 
     protected override async Task OnInitializedAsync()

@@ -196,8 +196,10 @@ public class GridStockTakingItem : ComponentBase
         // Detail grids never reload from here.
         if (!IsMasterGrid) return;
         if (Grid == null) return;
-        // Without forceReload this method does nothing.
-        if (forceReload) Grid.Reload();
+        // Without forceReload this method does nothing; with it the items are fetched again.
+        if (!forceReload) return;
+        await Grid.ReloadDataSourceAsync();
+        Grid.Reload();
     }
 
     private async Task Grid_FocusedRowChanged(GridFocusedRowChangedEventArgs args)
