@@ -11,9 +11,9 @@ public class LoginTests(ServerFixture server) : AppContext(server), IClassFixtur
     {
         var cut = await LogInAsync(email, password);
 
-        cut.WaitForAssertion(() => Assert.True(LoggedInModel.IsLoggedIn), Wait);
+        cut.WaitForAssertion(() => Assert.EndsWith("/", Navigation.Uri), Wait);
+        Assert.True(LoggedInModel.IsLoggedIn);
         Assert.Equal(isAdministrator, LoggedInModel.IsAdministrator);
-        Assert.EndsWith("/", Navigation.Uri);
         cut.WaitForAssertion(() => Assert.Contains(LoggedInModel.CustomerDto!.FullName, cut.Find("main .top-row").TextContent), Wait);
         Assert.Contains("Measuring", cut.Find("main .top-row").TextContent);
         Assert.Equal(isAdministrator, cut.FindAll("a[href=OrdersAdmin]").Any());
