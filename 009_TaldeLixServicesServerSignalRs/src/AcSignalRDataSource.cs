@@ -202,7 +202,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
                 // task.Result rethrows a faulted GetAllAsync as an AggregateException. The finally
                 // block still runs EndSync, so the sync counter stays balanced.
                 var response = task.Result;
-                if (response == null || response.Status != SignalResponseStatus.Ok || response.ResponseData == null)
+                if (response == null || response.Status != SignalResponseStatus.Success || response.ResponseData == null)
                     throw new NullReferenceException($"LoadDataSourceAsync; Status: {response?.Status}");
 
                 await LoadDataSourceFromResponseData(response.ResponseData, response.DataSerializerType,
@@ -904,7 +904,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         return SignalRClient.PostDataAsync<TDataItem>(messageTag, item, response =>
         {
             TDataItem resultItem;
-            if (response.Status != SignalResponseStatus.Ok || response.ResponseData == null)
+            if (response.Status != SignalResponseStatus.Success || response.ResponseData == null)
             {
                 if (TryRollbackItem(item.Id, out _)) return;
                 throw new NullReferenceException($"SaveItemUnsafeAsync; Status: {response.Status}");

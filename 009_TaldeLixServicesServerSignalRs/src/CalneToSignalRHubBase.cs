@@ -149,7 +149,7 @@ public abstract class CalneToSignalRHubBase<TSignalRTags, TLogger> : Hub<IAcSign
             Logger.Error($"Server OnReceiveMessage; {e.Message}; {tagName}", e);
         }
 
-        await ResponseToCaller(messageTag, CreateResponseMessage(messageTag, SignalResponseStatus.Warning, null), requestId);
+        await ResponseToCaller(messageTag, CreateResponseMessage(messageTag, SignalResponseStatus.Error, null), requestId);
     }
 
     #endregion

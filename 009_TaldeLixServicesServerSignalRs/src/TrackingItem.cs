@@ -32,7 +32,7 @@ public class TrackingItem<TDataItem, TId>  where TDataItem : class, IId<TId> whe
 public static class TrackingItemHelpers
 {
     /// <summary>
-    /// Deep copy through the project's JSON serializer, so the copy shares no reference with the source.
+    /// Deep copy (the project's CloneTo), so the copy shares no reference with the source.
     /// </summary>
-    public static T JsonClone<T>(T source) where T : class => source.ToJson().JsonTo<T>();
+    public static T JsonClone<T>(T source) where T : class => source.CloneTo<T>()!;
 }

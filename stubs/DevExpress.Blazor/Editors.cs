@@ -113,13 +113,11 @@ public class DxCheckBox<T> : DxInputBase<T>
     protected override EventCallback<T> BoundChanged => CheckedChanged;
 }
 
+/// <summary>An input holding its own value.</summary>
 public class DxMaskedInput<T> : DxInputBase<T>
 {
-    [Parameter] public T Value { get; set; } = default!;
-    [Parameter] public EventCallback<T> ValueChanged { get; set; }
-
-    protected override T Bound { get => Value; set => Value = value; }
-    protected override EventCallback<T> BoundChanged => ValueChanged;
+    protected override T Bound { get; set; } = default!;
+    protected override EventCallback<T> BoundChanged => default;
 }
 
 public class DxButton : DxComponentBase

@@ -12,8 +12,8 @@ public enum DatePickerDisplayMode { Inline, Spin }
 public enum DropDownTriggerMode { Focus, ManualAndBuildInButton }
 public enum GridColumnResizeMode { NextColumn }
 public enum GridColumnSortOrder { Ascending, Descending }
-public enum GridDetailExpandButtonDisplayMode { Auto, Always, Never }
-public enum GridDetailRowDisplayMode { Auto, Always, Never }
+public enum GridDetailExpandButtonDisplayMode { Auto, Never }
+public enum GridDetailRowDisplayMode { Auto, Never }
 public enum GridEditMode { EditRow, PopupEditForm }
 public enum GridEditNewRowPosition { Top, FixedOnTop }
 public enum GridElementType { DataRow, DataCell, DetailContent, EditRow, FilterCell, GroupRow }
@@ -32,6 +32,6 @@ public enum SizeMode { Small, Large }
 public enum TabsRenderMode { OnDemand, Server }
 public enum ToastAnimationType { Fade }
 public enum ToastRenderStyle { Accent }
-public enum ToolbarRenderStyleMode { Plain, Contained }
+public enum ToolbarRenderStyleMode { Plain }
 public enum VerticalEdge { Top }
 public enum WaitIndicatorAnimationType { Spin }

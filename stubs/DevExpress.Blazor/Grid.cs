@@ -63,7 +63,6 @@ public class DxGrid : DxComponentBase, IGrid
     [Parameter] public bool ValidationEnabled { get; set; } = true;
     [Parameter] public GridEditMode EditMode { get; set; }
     [Parameter] public GridEditNewRowPosition EditNewRowPosition { get; set; }
-    [Parameter] public bool EditOnKeyPress { get; set; }
     [Parameter] public bool ShowFilterRow { get; set; }
     [Parameter] public bool ShowGroupPanel { get; set; }
     [Parameter] public bool ShowSearchBox { get; set; }
@@ -336,7 +335,7 @@ public class DxGrid : DxComponentBase, IGrid
             if (detail)
             {
                 b.OpenElement(26, "td");
-                if (DetailExpandButtonDisplayMode != GridDetailExpandButtonDisplayMode.Never && DetailRowDisplayMode != GridDetailRowDisplayMode.Always)
+                if (DetailExpandButtonDisplayMode != GridDetailExpandButtonDisplayMode.Never)
                     DxInput.Button(b, 27, _expanded.Contains(row) ? "-" : "+", On(() =>
                     {
                         if (_expanded.Remove(row)) return;
@@ -363,7 +362,7 @@ public class DxGrid : DxComponentBase, IGrid
             }
             b.CloseElement();
             if (_editing && ReferenceEquals(_editItem, row)) EditRow(b, 35, i, span);
-            if (detail && (DetailRowDisplayMode == GridDetailRowDisplayMode.Always || _expanded.Contains(row)))
+            if (detail && _expanded.Contains(row))
             {
                 b.OpenElement(36, "tr");
                 b.AddAttribute(37, "style", Customize(GridElementType.DetailContent, i).Style);
@@ -376,14 +375,11 @@ public class DxGrid : DxComponentBase, IGrid
         }
         b.CloseElement();
         b.CloseElement();
-        b.OpenComponent<CascadingValue<DxGrid>>(41);
-        b.AddComponentParameter(42, "Value", this);
-        b.AddComponentParameter(43, "ChildContent", (RenderFragment)(content =>
+        DxInput.Cascade(b, 41, this, content =>
         {
             content.AddContent(0, Columns);
             content.AddContent(1, TotalSummary);
-        }));
-        b.CloseComponent();
+        });
         if (PagerVisible && pages > 1)
         {
             b.OpenComponent<DxPager>(44);

@@ -59,14 +59,7 @@ public class DxGridDataColumn : DxGridColumn
     /// <summary>The settings component declared in EditSettings.</summary>
     public IEditSettings? Settings { get; internal set; }
 
-    protected override void BuildRenderTree(RenderTreeBuilder builder)
-    {
-        builder.OpenComponent<CascadingValue<DxGridDataColumn>>(0);
-        builder.AddComponentParameter(1, "Value", this);
-        builder.AddComponentParameter(2, "IsFixed", true);
-        builder.AddComponentParameter(3, "ChildContent", EditSettings);
-        builder.CloseComponent();
-    }
+    protected override void BuildRenderTree(RenderTreeBuilder builder) => DxInput.Cascade(builder, 0, this, EditSettings, true);
 }
 
 /// <summary>Shows New in its header and Edit and Delete in each row.</summary>

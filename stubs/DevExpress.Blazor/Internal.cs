@@ -103,6 +103,18 @@ public static class DxInput
         b.CloseRegion();
     }
 
+    /// <summary>Renders content with value cascaded to it (a fixed value when it never changes).</summary>
+    public static void Cascade<T>(RenderTreeBuilder b, int seq, T value, RenderFragment? content, bool isFixed = false)
+    {
+        b.OpenRegion(seq);
+        b.OpenComponent<CascadingValue<T>>(0);
+        b.AddComponentParameter(1, "Value", value);
+        if (isFixed) b.AddComponentParameter(2, "IsFixed", true);
+        b.AddComponentParameter(3, "ChildContent", content);
+        b.CloseComponent();
+        b.CloseRegion();
+    }
+
     public static void Button(RenderTreeBuilder b, int seq, string? text, object click, bool enabled = true,
         string? cssClass = null, string? id = null, string? iconCssClass = null, string? title = null)
     {

@@ -23,10 +23,7 @@ public class DxFormLayout : DxComponentBase
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "row " + CssClass);
-        builder.OpenComponent<CascadingValue<DxFormLayout>>(2);
-        builder.AddComponentParameter(3, "Value", this);
-        builder.AddComponentParameter(4, "ChildContent", ChildContent);
-        builder.CloseComponent();
+        DxInput.Cascade(builder, 2, this, ChildContent);
         builder.CloseElement();
     }
 
@@ -110,10 +107,7 @@ public class DxTabs : DxComponentBase
             }), index != ActiveTabIndex);
         }
         builder.CloseElement();
-        builder.OpenComponent<CascadingValue<DxTabs>>(5);
-        builder.AddComponentParameter(6, "Value", this);
-        builder.AddComponentParameter(7, "ChildContent", ChildContent);
-        builder.CloseComponent();
+        DxInput.Cascade(builder, 5, this, ChildContent);
         builder.CloseElement();
     }
 }
@@ -195,11 +189,7 @@ public class DxAccordion : DxComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        builder.OpenComponent<CascadingValue<DxAccordion>>(0);
-        builder.AddComponentParameter(1, "Value", this);
-        builder.AddComponentParameter(2, "IsFixed", true);
-        builder.AddComponentParameter(3, "ChildContent", DataMappings);
-        builder.CloseComponent();
+        DxInput.Cascade(builder, 0, this, DataMappings, true);
         foreach (var item in Data?.Cast<object>() ?? [])
         {
             var context = new AccordionItemContext(item, 0);

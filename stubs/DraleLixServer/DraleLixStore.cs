@@ -238,7 +238,7 @@ public class DraleLixStore
     public void RecomputeShippingItem(ShippingItem item)
     {
         item.SetShippingItemTotalMeasuringValues();
-        item.IsMeasured = item.ShippingItemPallets.Count >= item.MeasuringCount && item.ShippingItemPallets.All(x => x.IsMeasuredAndValid(item.IsMeasurable));
+        item.IsMeasured = AllMeasured(item.ShippingItemPallets, item.MeasuringCount, item.IsMeasurable);
         RollUpShippingDocument(item.ShippingDocument);
     }
 
@@ -255,8 +255,12 @@ public class DraleLixStore
     {
         item.MeasuredStockQuantity = item.StockTakingItemPallets.Sum(x => x.TrayQuantity);
         item.MeasuredNetWeight = Math.Round(item.StockTakingItemPallets.Sum(x => x.NetWeight), 1);
-        item.IsMeasured = item.StockTakingItemPallets.Count > 0 && item.StockTakingItemPallets.All(x => x.IsMeasuredAndValid(item.IsMeasurable));
+        item.IsMeasured = AllMeasured(item.StockTakingItemPallets, 1, item.IsMeasurable);
     }
+
+    /// <summary>At least count pallets, each measured and valid.</summary>
+    private static bool AllMeasured<T>(List<T> pallets, int count, bool isMeasurable) where T : MeasuringItemPalletBase
+        => pallets.Count >= count && pallets.All(x => x.IsMeasuredAndValid(isMeasurable));
 
     /// <summary>The quantity the pending orders hold of the item's product.</summary>
     public void RefreshInProcessOrdersQuantity(StockTakingItem item)
@@ -268,17 +272,27 @@ public class DraleLixStore
         var attribute = GenericAttributes.Find(x => x.KeyGroup == keyGroup && x.EntityId == entityId && x.Key == key)
                         ?? new GenericAttributeDto { KeyGroup = keyGroup, EntityId = entityId, Key = key };
         attribute.Value = Convert.ToString(value, CultureInfo.InvariantCulture)!;
+        SaveAttribute(attribute);
+    }
+
+    public GenericAttributeDto SaveAttribute(GenericAttributeDto attribute)
+    {
         attribute.CreatedOrUpdatedDateUTC = DateTime.UtcNow;
-        Save(GenericAttributes, attribute);
+        return Save(GenericAttributes, attribute);
     }
 
     private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod(nameof(MemberwiseClone), BindingFlags.Instance | BindingFlags.NonPublic)!;
 
     public static T Shallow<T>(T source) where T : class => (T)MemberwiseCloneMethod.Invoke(source, null)!;
 
-    /// <summary>A copy of a saved pallet without its parent, as the pallet saves answer.</summary>
-    public static T Detached<T>(T pallet) where T : MeasuringItemPalletBase
+    /// <summary>
+    /// Upserts a pallet (a weighed one counts as measured when its values are valid for its item);
+    /// answers a copy of it without its parent, as the pallet saves answer.
+    /// </summary>
+    public T SavePallet<T>(List<T> pallets, T pallet, bool isMeasurable, bool weighed = true) where T : MeasuringItemPalletBase
     {
+        if (weighed) pallet.SetupCustomItemPalletMeauringValues(isMeasurable);
+        Save(pallets, pallet);
         var copy = Shallow(pallet);
         copy.SetParentPropToNull();
         return copy;

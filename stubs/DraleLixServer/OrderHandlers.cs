@@ -59,8 +59,7 @@ public class OrderHandlers(DraleLixStore store, DraleLixPushService push)
     /// <summary>A product's values read its attributes, so a changed product is pushed to the others.</summary>
     private GenericAttributeDto SaveAttribute(GenericAttributeDto attribute)
     {
-        attribute.CreatedOrUpdatedDateUTC = DateTime.UtcNow;
-        store.Save(store.GenericAttributes, attribute);
+        store.SaveAttribute(attribute);
         if (attribute.KeyGroup == nameof(Product) && store.Products.Find(x => x.Id == attribute.EntityId) is { } product)
             push.SendToOthers(SignalRTags.SendProductChanged, product);
         return attribute;
@@ -151,9 +150,7 @@ public class OrderHandlers(DraleLixStore store, DraleLixPushService push)
         var item = store.OrderItems.Find(x => x.Id == orderItemPallet.OrderItemId);
         if (item == null) return null;
 
-        orderItemPallet.SetupCustomItemPalletMeauringValues(item.IsMeasurable);
-        store.Save(store.OrderItemPallets, orderItemPallet);
-        var saved = DraleLixStore.Detached(orderItemPallet);
+        var saved = store.SavePallet(store.OrderItemPallets, orderItemPallet, item.IsMeasurable);
         push.SendToOthers(SignalRTags.SendOrderItemPalletChanged, saved);
         push.SendToOthers(SignalRTags.SendOrderItemChanged, item);
         return saved;

@@ -62,13 +62,12 @@ public class ShippingHandlers(DraleLixStore store)
                 var items = document.ShippingItems ?? [];
                 document.Id = 0;
                 document.PartnerId = partner.Id;
-                store.Save(store.ShippingDocuments, document);
+                SaveDocument(document);
                 foreach (var item in items)
                 {
                     item.Id = 0;
                     item.ShippingDocumentId = document.Id;
-                    item.IsMeasurable = store.Products.Find(x => x.Id == item.ProductId)?.IsMeasurable ?? item.IsMeasurable;
-                    store.Save(store.ShippingItems, item);
+                    SaveItem(item);
                 }
             }
 
@@ -109,8 +108,7 @@ public class ShippingHandlers(DraleLixStore store)
         var stored = store.ShippingDocuments.Find(x => x.Id == document.Id);
         if (stored == null || stored.ShippingItems!.Any(x => x.MeasuringStatus != MeasuringStatus.NotStarted)) return null;
 
-        store.ShippingItemPallets.RemoveAll(x => stored.ShippingItems!.Any(i => i.Id == x.ShippingItemId));
-        store.ShippingItems.RemoveAll(x => x.ShippingDocumentId == stored.Id);
+        RemoveItems(stored.ShippingItems!);
         store.ShippingDocuments.Remove(stored);
         store.Relink();
         DraleLixStore.RollUpShippingDocument(stored);
@@ -152,11 +150,17 @@ public class ShippingHandlers(DraleLixStore store)
         var stored = store.ShippingItems.Find(x => x.Id == item.Id);
         if (stored == null || stored.MeasuringStatus != MeasuringStatus.NotStarted) return null;
 
-        store.ShippingItemPallets.RemoveAll(x => x.ShippingItemId == stored.Id);
-        store.ShippingItems.Remove(stored);
+        RemoveItems([stored]);
         store.Relink();
         DraleLixStore.RollUpShippingDocument(stored.ShippingDocument);
         return stored;
+    }
+
+    /// <summary>Removes the items with their pallets (the caller relinks).</summary>
+    private void RemoveItems(List<ShippingItem> items)
+    {
+        store.ShippingItemPallets.RemoveAll(x => items.Any(i => i.Id == x.ShippingItemId));
+        store.ShippingItems.RemoveAll(items.Contains);
     }
 
     #endregion
@@ -175,19 +179,15 @@ public class ShippingHandlers(DraleLixStore store)
         return saved.LastOrDefault() is { } last ? store.ShippingItems.Find(x => x.Id == last.ShippingItemId) : null;
     }
 
-    /// <summary>
-    /// Upserts a pallet of an item (a weighed one counts as measured when its values are valid for
-    /// the item), then recomputes the item's measured quantity and weights from all its pallets.
-    /// </summary>
+    /// <summary>Upserts a pallet of an item, then recomputes the item's measured quantity and weights from all its pallets.</summary>
     private ShippingItemPallet? SavePallet(ShippingItemPallet pallet, bool weighed)
     {
         var item = store.ShippingItems.Find(x => x.Id == pallet.ShippingItemId);
         if (item == null) return null;
 
-        if (weighed) pallet.SetupCustomItemPalletMeauringValues(item.IsMeasurable);
-        store.Save(store.ShippingItemPallets, pallet);
+        var saved = store.SavePallet(store.ShippingItemPallets, pallet, item.IsMeasurable, weighed);
         store.RecomputeShippingItem(item);
-        return DraleLixStore.Detached(pallet);
+        return saved;
     }
 
     #endregion

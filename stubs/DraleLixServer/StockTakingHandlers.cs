@@ -71,10 +71,9 @@ public class StockTakingHandlers(DraleLixStore store)
         var item = store.StockTakingItems.Find(x => x.Id == pallet.StockTakingItemId);
         if (item == null) return null;
 
-        pallet.SetupCustomItemPalletMeauringValues(item.IsMeasurable);
-        store.Save(store.StockTakingItemPallets, pallet);
+        var saved = store.SavePallet(store.StockTakingItemPallets, pallet, item.IsMeasurable);
         DraleLixStore.RecomputeStockTakingItem(item);
         item.Modified = DateTime.UtcNow;
-        return DraleLixStore.Detached(pallet);
+        return saved;
     }
 }

@@ -17,7 +17,4 @@ public interface IAcObservableCollection
 /// <summary>
 /// The typed form of IAcObservableCollection.
 /// </summary>
-public interface IAcObservableCollection<T> : IAcObservableCollection, IList<T>
-{
-    void Replace(IEnumerable<T> other);
-}
+public interface IAcObservableCollection<T> : IAcObservableCollection { }

@@ -59,16 +59,7 @@ public interface IAcLogWriterClientBase : IAcLogWriterBase { }
 /// </summary>
 public interface IAcLoggerBase
 {
-    LogLevel LogLevel { get; set; }
-    AppType AppType { get; set; }
-
-    void Detail(string text, string? categoryName = null, [CallerMemberName] string memberName = null!);
-    void Debug(string text, string? categoryName = null, [CallerMemberName] string memberName = null!);
     void Info(string text, string? categoryName = null, [CallerMemberName] string memberName = null!);
-    void Warning(string text, string? categoryName = null, [CallerMemberName] string memberName = null!);
-    void Suggest(string text, string? categoryName = null, [CallerMemberName] string memberName = null!);
     void Error(string text, Exception? ex = null, string? categoryName = null, [CallerMemberName] string memberName = null!);
-
-    void Write(AppType appType, LogLevel logLevel, string logText, string callerMemberName, string categoryName, string? errorType, string? exMessage);
     void Write(IAcLogItemClient logItem);
 }

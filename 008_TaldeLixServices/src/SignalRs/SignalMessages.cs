@@ -25,8 +25,6 @@ public enum SignalResponseStatus : byte
 {
     Error = 0,
     Success = 5,
-    Warning = Error,
-    Ok = Success,
 }
 
 #endregion
