@@ -59,7 +59,14 @@ public static class DxInput
         b.AddAttribute(4, "disabled", !enabled);
         if (inputType == "checkbox") b.AddAttribute(5, "checked", value is true);
         else b.AddAttribute(6, "value", Format(value));
-        b.AddAttribute(7, evt, EventCallback.Factory.Create<ChangeEventArgs>(receiver, e => changed(Parse(e.Value, type))));
+        b.AddAttribute(7, evt, EventCallback.Factory.Create<ChangeEventArgs>(receiver, e =>
+        {
+            // Text that does not convert (12.5 for an int) keeps the current value and raises no change.
+            object? parsed;
+            try { parsed = Parse(e.Value, type); }
+            catch (Exception ex) when (ex is ArgumentException or FormatException or NotSupportedException) { return Task.CompletedTask; }
+            return changed(parsed);
+        }));
         if (capture != null) b.AddElementReferenceCapture(8, capture);
         b.CloseElement();
         b.CloseRegion();

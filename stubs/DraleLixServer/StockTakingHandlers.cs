@@ -8,10 +8,10 @@ namespace DraleLixServer;
 
 public class StockTakingHandlers(DraleLixStore store)
 {
-    /// <summary>Without relations the stock takings come without their items.</summary>
+    /// <summary>Newest first; without relations the stock takings come without their items.</summary>
     [SignalR(SignalRTags.GetStockTakings)]
-    public List<StockTaking> GetStockTakings(bool loadRelations) => loadRelations ? store.StockTakings
-        : store.StockTakings.Select(x => { var copy = DraleLixStore.Shallow(x); copy.StockTakingItems = null!; return copy; }).ToList();
+    public List<StockTaking> GetStockTakings(bool loadRelations) => store.StockTakings.OrderByDescending(x => x.Id)
+        .Select(x => { if (loadRelations) return x; var copy = DraleLixStore.Shallow(x); copy.StockTakingItems = null!; return copy; }).ToList();
 
     /// <summary>A new stock taking gets one item per product: its stock, net weight and the quantity in pending orders.</summary>
     [SignalR(SignalRTags.AddStockTaking)]

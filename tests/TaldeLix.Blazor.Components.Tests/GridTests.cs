@@ -9,36 +9,46 @@ namespace TaldeLix.Blazor.Components.Tests;
 public class GridTests : BunitContext, IClassFixture<HubFixture>
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private readonly HubFixture _hub;
     private readonly RenderFragment _grid;
 
     public GridTests(HubFixture hub)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
-        _grid = b =>
-        {
-            b.OpenComponent<GridFruit>(0);
-            b.AddComponentParameter(1, "SignalRClient", hub.Client);
-            b.AddComponentParameter(2, "Logger", new TestLogger());
-            b.AddComponentParameter(3, "AutoSaveLayoutName", "GridFruit");
-            b.AddAttribute(4, "Columns", (RenderFragment)(c =>
-            {
-                c.OpenComponent<DxGridDataColumn>(0);
-                c.AddComponentParameter(1, "FieldName", "Id");
-                c.AddComponentParameter(2, "ReadOnly", true);
-                c.CloseComponent();
-                c.OpenComponent<MgGridDataColumn>(3);
-                c.AddComponentParameter(4, "FieldName", "Name");
-                c.CloseComponent();
-            }));
-            b.AddAttribute(5, "ToolbarTemplate", (RenderFragment<GridToolbarTemplateContext>)(context => t =>
-            {
-                t.OpenComponent<MgGridToolbarTemplate>(0);
-                t.AddComponentParameter(1, "Grid", (IMgGridBase)context.Grid);
-                t.CloseComponent();
-            }));
-            b.CloseComponent();
-        };
+        _hub = hub;
+        _grid = Grid();
     }
+
+    /// <summary>The fruit grid; withPicked adds the Picked date column with the format "g".</summary>
+    private RenderFragment Grid(bool withPicked = false) => b =>
+    {
+        b.OpenComponent<GridFruit>(0);
+        b.AddComponentParameter(1, "SignalRClient", _hub.Client);
+        b.AddComponentParameter(2, "Logger", new TestLogger());
+        b.AddComponentParameter(3, "AutoSaveLayoutName", "GridFruit");
+        b.AddAttribute(4, "Columns", (RenderFragment)(c =>
+        {
+            c.OpenComponent<DxGridDataColumn>(0);
+            c.AddComponentParameter(1, "FieldName", "Id");
+            c.AddComponentParameter(2, "ReadOnly", true);
+            c.CloseComponent();
+            c.OpenComponent<MgGridDataColumn>(3);
+            c.AddComponentParameter(4, "FieldName", "Name");
+            c.CloseComponent();
+            if (!withPicked) return;
+            c.OpenComponent<DxGridDataColumn>(5);
+            c.AddComponentParameter(6, "FieldName", "Picked");
+            c.AddComponentParameter(7, "DisplayFormat", "g");
+            c.CloseComponent();
+        }));
+        b.AddAttribute(5, "ToolbarTemplate", (RenderFragment<GridToolbarTemplateContext>)(context => t =>
+        {
+            t.OpenComponent<MgGridToolbarTemplate>(0);
+            t.AddComponentParameter(1, "Grid", (IMgGridBase)context.Grid);
+            t.CloseComponent();
+        }));
+        b.CloseComponent();
+    };
 
     private static string[] Rows(IRenderedComponent<IComponent> cut) => cut.FindAll("tbody tr:not(:has(td[colspan]))")
         .Select(row => string.Join(" ", row.QuerySelectorAll("td").Select(td => td.TextContent.Trim()))).ToArray();
@@ -87,14 +97,14 @@ public class GridTests : BunitContext, IClassFixture<HubFixture>
     }
 
     [Fact]
-    public async Task Info_panel_shows_the_focused_rows_values()
+    public async Task Info_panel_shows_the_focused_rows_values_in_the_columns_format()
     {
-        var cut = (IRenderedComponent<IComponent>)Render<MgGridWithInfoPanel>(p => p.Add(x => x.GridContent, _grid));
+        var cut = (IRenderedComponent<IComponent>)Render<MgGridWithInfoPanel>(p => p.Add(x => x.GridContent, Grid(withPicked: true)));
         WaitForLoad(cut);
 
         await Act(cut, Click(cut, "tbody tr", "pear"));
 
-        cut.WaitForAssertion(() => Assert.Equal(["Id 2", "Name pear"], cut.FindAll(".mg-info-panel-item")
+        cut.WaitForAssertion(() => Assert.Equal(["Id 2", "Name pear", "Picked " + FruitHandler.Picked.ToString("g")], cut.FindAll(".mg-info-panel-item")
             .Select(item => item.QuerySelector("label")!.TextContent + " " + item.QuerySelector(".mg-info-panel-value")!.TextContent)), Wait);
     }
 }

@@ -23,6 +23,7 @@ public class Fruit : IId<int>
 {
     public int Id { get; set; }
     public string? Name { get; set; }
+    public DateTime Picked { get; set; }
 }
 
 public class FruitTags : AcSignalRTags
@@ -34,8 +35,9 @@ public class FruitTags : AcSignalRTags
 public class FruitHandler
 {
     public static readonly ConcurrentQueue<(int Tag, int Id, string? Name)> Posted = new();
+    public static readonly DateTime Picked = new(2024, 5, 3, 14, 30, 0);
 
-    [SignalR(FruitTags.GetAll)] public List<Fruit> GetAll() => [new() { Id = 1, Name = "apple" }, new() { Id = 2, Name = "pear" }];
+    [SignalR(FruitTags.GetAll)] public List<Fruit> GetAll() => [new() { Id = 1, Name = "apple", Picked = Picked }, new() { Id = 2, Name = "pear", Picked = Picked }];
     [SignalR(FruitTags.Add)] public Fruit Add(Fruit fruit) { Posted.Enqueue((FruitTags.Add, fruit.Id, fruit.Name)); fruit.Id = 500; return fruit; }
     [SignalR(FruitTags.Update)] public Fruit Update(Fruit fruit) { Posted.Enqueue((FruitTags.Update, fruit.Id, fruit.Name)); return fruit; }
 }

@@ -75,5 +75,6 @@ public class SerializerTests
         Assert.Contains("Max 50 characters", toon);
         Assert.Contains("Kovács", toon);
         Assert.Contains("first", toon);
+        Assert.Contains("Property Note of type String", toon);
     }
 }

@@ -44,7 +44,10 @@ public static class JsonUtilities
         return idInterface == null ? new IdTypeInfo(false, null) : new IdTypeInfo(true, idInterface.GetGenericArguments()[0]);
     });
 
-    public static Type? GetCollectionElementType(in Type type) => AcBinarySerializer.GetCollectionElementType(type);
+    /// <summary>
+    /// Null for string, which is not taken as a collection of char.
+    /// </summary>
+    public static Type? GetCollectionElementType(in Type type) => type == StringType ? null : AcBinarySerializer.GetCollectionElementType(type);
 
     /// <summary>
     /// Returns a cached factory of List&lt;elementType&gt;.

@@ -610,9 +610,13 @@ public class MgGridInfoPanel : ComponentBase, IAsyncDisposable, IInfoPanelBase
             {
                 try
                 {
-                    // A malformed format string throws FormatException, which drops through to
-                    // FormatValue instead of blanking the cell.
-                    return string.Format(column.DisplayFormat, value);
+                    // A format without "{" (such as "g") is the value's own format string, as in the
+                    // grid's cells. A malformed format string throws FormatException, which drops
+                    // through to FormatValue instead of blanking the cell.
+                    if (column.DisplayFormat.Contains('{'))
+                        return string.Format(column.DisplayFormat, value);
+                    if (value is IFormattable formattable)
+                        return formattable.ToString(column.DisplayFormat, null);
                 }
                 catch
                 {
