@@ -14,8 +14,8 @@ namespace TaldeLix.Blazor.Components.Components.CardViews;
 public partial class MgCardView<TItem> : ComponentBase
 {
     /// <summary>
-    /// Zero-based page index. It is not reset when Data changes, so a shorter list can leave it
-    /// past the last page, which then shows no cards.
+    /// Zero-based page index. It is reset to the first page when new parameters leave it past the
+    /// last page.
     /// </summary>
     private int _activePageIndex;
     /// <summary>
@@ -147,6 +147,12 @@ public partial class MgCardView<TItem> : ComponentBase
                 .Take(PageSize)
                 .ToList();
         }
+    }
+
+    protected override void OnParametersSet()
+    {
+        if (_activePageIndex > 0 && _activePageIndex * PageSize >= (Data?.Count ?? 0))
+            _activePageIndex = 0;
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
