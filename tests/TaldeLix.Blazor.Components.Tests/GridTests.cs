@@ -84,7 +84,7 @@ public class GridTests : BunitContext, IClassFixture<HubFixture>
         await Act(cut, () => cut.Find("td[colspan] input").Change("plum"));
         await Act(cut, Click(cut, "td[colspan] button", "Save"));
 
-        cut.WaitForAssertion(() => Assert.Contains("500 plum", Rows(cut)), Wait);
+        cut.WaitForAssertion(() => Assert.Equal("500 plum", Rows(cut)[0]), Wait); // the new row goes on top
         Assert.Contains(FruitHandler.Posted, p => p is { Tag: FruitTags.Add, Id: < 0, Name: "plum" });
 
         await Act(cut, Click(cut, "tbody tr", "apple"));

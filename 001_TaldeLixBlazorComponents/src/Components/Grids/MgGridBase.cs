@@ -131,7 +131,7 @@ public abstract class MgGridBase<TSignalRDataSource, TDataItem, TId, TLoggerClie
         builder.CloseComponent();
     }
 
-    private AcObservableCollection<TDataItem> _dataSourceParam = [];
+    private AcObservableCollection<TDataItem>? _dataSourceParam;
 
     protected bool HasIdValue(TDataItem dataItem) => HasIdValue(dataItem.Id);
 
@@ -491,9 +491,9 @@ public abstract class MgGridBase<TSignalRDataSource, TDataItem, TId, TLoggerClie
         if (e.IsNew)
         {
             if (EditNewRowPosition is GridEditNewRowPosition.Top or GridEditNewRowPosition.FixedOnTop)
-                await AddDataItemAsync(dataItem);
-            else
                 await InsertDataItemAsync(0, dataItem);
+            else
+                await AddDataItemAsync(dataItem);
         }
         else
         {
