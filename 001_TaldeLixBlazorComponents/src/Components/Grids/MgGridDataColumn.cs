@@ -65,6 +65,11 @@ public class MgGridDataColumn : DxGridDataColumn
                 {
                     // The address is built at render time, so it follows the current row values
                     // and the current UrlLink.
+                    if (string.IsNullOrWhiteSpace(_urlLink))
+                    {
+                        builder.AddContent(5, context.DisplayText);
+                        return;
+                    }
                     var url = BuildUrlFromTemplate(_urlLink, context.DataItem);
                     builder.OpenElement(0, "a");
                     builder.AddAttribute(1, "href", url);
