@@ -876,13 +876,28 @@ public class MgGridInfoPanel : ComponentBase, IAsyncDisposable, IInfoPanelBase
     private void RenderTextBoxEditor(RenderTreeBuilder builder, ref int seq, object dataItem, PropertyInfo propertyInfo)
     {
         builder.OpenComponent<DxTextBox>(seq++);
-        // Any non-string property reaching this editor is shown through ToString, but the string
-        // typed back is written with SetValue and a type mismatch throws, e.g. for a long or a
-        // Guid property.
+        // Any non-string property reaching this editor is shown through ToString, and the string
+        // typed back is converted to the property type before SetValue; text that does not
+        // convert, e.g. for a long or a Guid property, is ignored.
         builder.AddAttribute(seq++, "Text", propertyInfo.GetValue(dataItem)?.ToString() ?? "");
         builder.AddAttribute(seq++, "TextChanged", EventCallback.Factory.Create<string>(this, v =>
         {
-            propertyInfo.SetValue(dataItem, v);
+            object? converted = v;
+            if (!propertyInfo.PropertyType.IsAssignableFrom(typeof(string)))
+            {
+                var underlying = Nullable.GetUnderlyingType(propertyInfo.PropertyType);
+                try
+                {
+                    converted = underlying is not null && string.IsNullOrEmpty(v)
+                        ? null
+                        : System.ComponentModel.TypeDescriptor.GetConverter(underlying ?? propertyInfo.PropertyType).ConvertFromString(v);
+                }
+                catch
+                {
+                    return;
+                }
+            }
+            propertyInfo.SetValue(dataItem, converted);
             InvokeAsync(StateHasChanged);
         }));
         builder.CloseComponent();
@@ -910,9 +925,9 @@ public class MgGridInfoPanel : ComponentBase, IAsyncDisposable, IInfoPanelBase
         var currentValue = propertyInfo.GetValue(dataItem);
         var propertyType = Nullable.GetUnderlyingType(propertyInfo.PropertyType) ?? propertyInfo.PropertyType;
 
-        // The combo item type is the first generic argument of the data's runtime type, e.g. Item
-        // for List<Item>; for an array or non-generic collection it falls back to object.
-        var itemType = settings.Data?.GetType().GetGenericArguments().FirstOrDefault() ?? typeof(object);
+        // The combo item type is the element type of the IEnumerable<T> the data implements, e.g.
+        // Item for List<Item>; for a non-generic collection it falls back to object.
+        var itemType = settings.Data?.GetType().GetInterfaces().FirstOrDefault(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IEnumerable<>))?.GetGenericArguments()[0] ?? typeof(object);
 
         if (propertyType == typeof(int))
         {
