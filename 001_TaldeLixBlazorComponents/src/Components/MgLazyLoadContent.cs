@@ -160,11 +160,11 @@ public class MgLazyLoadContent : ComponentBase, IAsyncDisposable
             // throws.
             _isObserverInitialized = true;
 
-            // Ha az observer támogatott, de még nem jelzett láthatóságot, azonnal láthatóvá tesszük
-            if (isSupported && !IsVisible)
+            // Ha az observer nem támogatott, azonnal láthatóvá tesszük
+            if (!isSupported && !IsVisible)
             {
                 // Makes the content visible right after registration whenever the observe call
-                // returns true, without waiting for an intersection callback.
+                // returns false, since no intersection callback will arrive.
                 await OnVisibilityChanged(true);
             }
         }
