@@ -6,7 +6,7 @@ namespace TaldeLix.Core.Extensions
     public static class ExceptionExtensions
     {
         /// <summary>
-        /// Takes the text before the first " in " of the stack trace and splits it on '.': "at
+        /// Takes the text before the first " in " of the stack trace's first line and splits it on '.': "at
         /// A.B.C.Method()" gives categoryName "C" and memberName "Method()".
         /// </summary>
         public static void GetCategoryAndMemberNameFromStackTraceString(this Exception exception, out string? memberName, out string? categoryName)
@@ -21,7 +21,7 @@ namespace TaldeLix.Core.Extensions
 
             if (exceptionStackTreece.IsNullOrWhiteSpace()) return;
 
-            var exceptionStackTreeceFirstLine = exceptionStackTreece!.Split(" in ");
+            var exceptionStackTreeceFirstLine = exceptionStackTreece!.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)[0].Split(" in ");
 
             if (exceptionStackTreeceFirstLine.Length == 0) return;
 
