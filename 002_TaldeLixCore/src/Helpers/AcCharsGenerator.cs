@@ -43,10 +43,10 @@ public static class AcCharsGenerator
     }
 
     /// <summary>
-    /// The length is always 6 to 31; the minLength and maxLength arguments are not passed on.
+    /// The length is minLength to maxLength - 1, or exactly minLength when min is not below max.
     /// </summary>
     public static string NewPassword(int minLength = 6, int maxLength = 32)
     {
-        return new string(GetRandomChars(6, 32));
+        return new string(GetRandomChars(minLength, maxLength));
     }
 }
