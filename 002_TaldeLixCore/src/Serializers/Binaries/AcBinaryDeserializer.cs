@@ -568,7 +568,7 @@ public static class AcBinaryDeserializer
             // Collections that already exist are updated element by element, not replaced.
             if (peekCode == CodeArray && propInfo.IsCollection)
             {
-                if (propInfo.GetValue(target) is IList existingList)
+                if (propInfo.GetValue(target) is IList existingList && !existingList.IsFixedSize)
                 {
                     context.ReadByte();
                     PopulateListOptimized(ref context, existingList, propInfo, nextDepth);
@@ -681,7 +681,7 @@ public static class AcBinaryDeserializer
 
             if (propInfo.IsIIdCollection && peekCode == CodeArray)
             {
-                if (propInfo.GetValue(target) is IList existingList)
+                if (propInfo.GetValue(target) is IList existingList && !existingList.IsFixedSize)
                 {
                     context.ReadByte();
                     // The same depth is passed down here, unlike the object branch, which goes one
@@ -945,11 +945,13 @@ public static class AcBinaryDeserializer
         var nextDepth = depth + 1;
 
         // The typed fast path gives up on the first element with an unexpected code. The read
-        // position is not rewound after such a failure.
+        // position is then rewound to the first element.
         if (targetType.IsArray && count > 0)
         {
+            var savedContext = context;
             var primitiveArray = TryReadPrimitiveArray(ref context, elementType, count);
             if (primitiveArray != null) return primitiveArray;
+            context = savedContext;
         }
 
         // Generic path for any element type, one boxed value per element.
@@ -966,14 +968,29 @@ public static class AcBinaryDeserializer
         }
 
         IList? list = null;
+        object? createdInstance = null;
         try
         {
-            // A failing or non-list constructor is ignored, and a list for the element type is
-            // used instead. The result then may not be the declared concrete type.
-            if (Activator.CreateInstance(targetType) is IList createdList) list = createdList;
+            // A failing constructor is ignored. A non-list collection is filled through its Add
+            // method when it has one; otherwise a list for the element type is used instead. The
+            // result then may not be the declared concrete type.
+            createdInstance = Activator.CreateInstance(targetType);
+            if (createdInstance is IList createdList) list = createdList;
         }
         catch
         {
+        }
+
+        var addMethod = list == null && createdInstance != null ? targetType.GetMethod("Add", new[] { elementType }) : null;
+        if (addMethod != null)
+        {
+            for (var i = 0; i < count; i++)
+            {
+                var value = ReadValue(ref context, elementType, nextDepth);
+                addMethod.Invoke(createdInstance, new[] { value });
+            }
+
+            return createdInstance!;
         }
 
         list ??= JsonUtilities.GetOrCreateListFactory(in elementType)();
@@ -1263,7 +1280,7 @@ public static class AcBinaryDeserializer
                 SkipAndRegisterInternedString(ref context);
                 return;
             case CodeByteArray:
-                var byteCount = (int)context.ReadVarUInt();
+                var byteCount = checked((int)context.ReadVarUInt());
                 context.Skip(byteCount);
                 return;
             case CodeEnum:
@@ -1824,9 +1841,9 @@ public static class AcBinaryDeserializer
             _stringCache ??= new Dictionary<int, string>(128);
 
             // The cache is keyed only by a 32-bit hash, and the length check compares UTF-16 chars
-            // with UTF-8 bytes. A hit is therefore only plausible for ASCII text. Two different
-            // strings with the same hash and length would return the earlier one.
-            if (_stringCache.TryGetValue(hash, out var cached) && cached.Length == length)
+            // with UTF-8 bytes. A hit is therefore only plausible for ASCII text, and it is used
+            // only when the bytes match the cached text.
+            if (_stringCache.TryGetValue(hash, out var cached) && cached.Length == length && Ascii.Equals(bytes, cached.AsSpan()))
             {
                 _position += length;
                 return cached;
