@@ -859,13 +859,16 @@ public static partial class AcBinarySerializer
             // Write property name (index if metadata, or pre-encoded bytes for schema-less)
             if (context.UseMetadata)
             {
-                // The cached index lives on the shared accessor, and RegisterMetadataForType
-                // refreshes it on each call that registers the type.
-                var propIdx = prop.CachedPropertyNameIndex >= 0
-                    ? prop.CachedPropertyNameIndex
-                    : context.GetPropertyNameIndex(prop.Name);
-                // If GetPropertyNameIndex returns -1 because the name was never registered, the
-                // cast writes uint.MaxValue as a five-byte varint.
+                // The index is looked up in this context, because the cached index on the shared
+                // accessor may have been set by another context.
+                var propIdx = context.GetPropertyNameIndex(prop.Name);
+                // Names of runtime types not reached during pre-registration are registered here
+                // on first use.
+                if (propIdx < 0)
+                {
+                    context.RegisterPropertyNameAndCache(prop);
+                    propIdx = context.GetPropertyNameIndex(prop.Name);
+                }
                 context.WriteVarUInt((uint)propIdx);
             }
             else
@@ -1016,9 +1019,11 @@ public static partial class AcBinarySerializer
             default:
                 // Object path - use boxed getter and WriteValue for complex types
                 var objVal = prop.GetValue(obj);
-                // The declared type is passed on, so for non-primitives a derived object's extra
-                // properties are dropped; collections still resolve items by their runtime type.
-                WriteValue(objVal, prop.PropertyType, context, depth);
+                // The declared type is passed on (the runtime type for object-typed properties), so
+                // for non-primitives a derived object's extra properties are dropped; collections
+                // still resolve items by their runtime type.
+                var valType = objVal != null && prop.PropertyType == typeof(object) ? objVal.GetType() : prop.PropertyType;
+                WriteValue(objVal, valType, context, depth);
                 break;
         }
     }
