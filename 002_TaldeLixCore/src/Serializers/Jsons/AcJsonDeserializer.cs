@@ -296,7 +296,7 @@ public static class AcJsonDeserializer
             var objParam = Expression.Parameter(typeof(object), "obj");
             var valParam = Expression.Parameter(typeof(object), "value");
 
-            var castObj = Expression.Convert(objParam, declaringType);
+            var castObj = declaringType.IsValueType ? Expression.Unbox(objParam, declaringType) : Expression.Convert(objParam, declaringType);
             // The value is converted with an unbox or cast to the exact property type. A boxed
             // long given to an int property therefore throws InvalidCastException instead of being
             // narrowed. The public methods wrap that exception as AcJsonDeserializationException.
@@ -328,7 +328,7 @@ public static class AcJsonDeserializer
             var objParam = Expression.Parameter(typeof(object), "obj");
             var valParam = Expression.Parameter(typeof(T), "value");
 
-            var castObj = Expression.Convert(objParam, declaringType);
+            var castObj = declaringType.IsValueType ? Expression.Unbox(objParam, declaringType) : Expression.Convert(objParam, declaringType);
             var propAccess = Expression.Property(castObj, prop);
             // No conversion is needed: the builder is called only when T equals the property type.
             var assign = Expression.Assign(propAccess, valParam);
@@ -899,10 +899,8 @@ public static class AcJsonDeserializer
 
             if (!reader.Read()) return default;
 
-            // The cast throws InvalidCastException when the produced object does not fit T. For
-            // example, a JSON array read for an array target comes back as an array, but a
-            // non-array collection target receives the list from the list factory. That exception
-            // is wrapped by the caller.
+            // The cast throws InvalidCastException when the produced object does not fit T. That
+            // exception is wrapped by the caller.
             return (T?)ReadValueFromReader(ref reader, typeof(T), maxDepth, 0);
         }
         finally
@@ -1309,7 +1307,7 @@ public static class AcJsonDeserializer
             list.CopyTo(array, 0);
             return array;
         }
-        return list;
+        return targetType.IsInstanceOfType(list) ? list : Activator.CreateInstance(targetType, list);
     }
 
     private static object ReadDictionaryFromReader(ref Utf8JsonReader reader, Type keyType, Type valueType, byte maxDepth, int depth)
@@ -1474,7 +1472,8 @@ public static class AcJsonDeserializer
             // Merge mode: nested non-collection objects are populated in place
             if (tokenType == JsonTokenType.StartObject
                 && !propInfo.PropertyType.IsPrimitive
-                && propInfo.PropertyType != StringType)
+                && propInfo.PropertyType != StringType
+                && !JsonUtilities.IsDictionaryType(propInfo.PropertyType, out _, out _))
             {
                 var existingNestedValue = propInfo.GetValue(target);
                 if (existingNestedValue != null)
@@ -1909,7 +1908,7 @@ public static class AcJsonDeserializer
 
                     // When the current value is null, the code falls through to ReadValue, which
                     // creates a new instance.
-                    if (!propInfo.PropertyType.IsPrimitive && propInfo.PropertyType != StringType)
+                    if (!propInfo.PropertyType.IsPrimitive && propInfo.PropertyType != StringType && !JsonUtilities.IsDictionaryType(propInfo.PropertyType, out _, out _))
                     {
                         var existingNestedValue = propInfo.GetValue(target);
                         if (existingNestedValue != null)
@@ -2048,7 +2047,7 @@ public static class AcJsonDeserializer
             observable?.EndUpdate();
         }
 
-        return list;
+        return targetType.IsInstanceOfType(list) ? list : Activator.CreateInstance(targetType, list);
     }
 
     private static void MergeIIdCollection(in JsonElement arrayElement, object existingCollection,
@@ -2179,7 +2178,7 @@ public static class AcJsonDeserializer
                 TypeCode.UInt32 => element.GetUInt32(),
                 TypeCode.UInt64 => element.GetUInt64(),
                 TypeCode.SByte => element.GetSByte(),
-                _ => underlying.IsEnum ? Enum.ToObject(underlying, element.GetInt32()) : null
+                _ => underlying.IsEnum ? Enum.ToObject(underlying, element.GetInt32()) : element.GetDouble()
             };
         }
 
