@@ -88,7 +88,7 @@ public class IgnoreAndRenamePropertySerializerContractResolver : DefaultContract
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private bool IsIncluded(Type? type, string? name) =>
-        _includes.Count == 0 || (type != null && name != null && _includes.TryGetValue(type, out var hash) && hash.Contains(name));
+        _includes.Count == 0 || (type != null && name != null && (!_includes.TryGetValue(type, out var hash) || hash.Contains(name)));
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private bool IsRenamed(Type? type, string? name, out string? newName)
