@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Threading;
 
 namespace TaldeLix.Core.Serializers.Jsons;
 
@@ -53,9 +54,10 @@ public static class JsonPopulateExtensions
         });
 
         // 3. A gyökérelemhez is állítsunk be ilyet (csak úgy injektáljuk, hogy akkor ne írja felül)
+        Monitor.Enter(serializer);
         var originalResolver = serializer.ReferenceResolver;
         // The resolver is swapped on the shared serializer for the duration of the call, so
-        // concurrent calls using CachedMergeSerializer share and overwrite this field.
+        // calls using CachedMergeSerializer hold its lock until the field is restored.
         serializer.ReferenceResolver = resolver;
 
         try
@@ -93,6 +95,7 @@ public static class JsonPopulateExtensions
         {
             // Visszaállítjuk az eredetit, hogy ne maradjon a gyorsítótárazott szerializálóban az adott kör hivatkozásai
             serializer.ReferenceResolver = originalResolver;
+            Monitor.Exit(serializer);
         }
     }
 }
