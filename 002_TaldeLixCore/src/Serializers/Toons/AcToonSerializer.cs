@@ -1236,7 +1236,7 @@ public static class AcToonSerializer
             }
             else
             {
-                WriteValue(propValue, prop.PropertyType, context, nextDepth);
+                WriteValue(propValue, propValue.GetType(), context, nextDepth);
                 context.WriteLine();
             }
         }
