@@ -29,6 +29,14 @@ public class AcDbLogItemWriter<TLoggerDbContext, TLogItem> : AcLogItemWriterBase
     {
         _ctx.LogItems.Add(logItem);
         // Every item is saved on its own as soon as it is written.
-        _ctx.SaveChanges();
+        try
+        {
+            _ctx.SaveChanges();
+        }
+        catch
+        {
+            _ctx.Entry(logItem).State = Microsoft.EntityFrameworkCore.EntityState.Detached;
+            throw;
+        }
     }
 }
