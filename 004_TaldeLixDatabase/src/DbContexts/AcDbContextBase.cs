@@ -53,6 +53,12 @@ public abstract class AcDbContextBase : DbContext, IAcDbContextBase
         return base.SaveChanges();
     }
 
+    public override int SaveChanges(bool acceptAllChangesOnSuccess)
+    {
+        UpdateTimeStampInfoProperties();
+        return base.SaveChanges(acceptAllChangesOnSuccess);
+    }
+
     public override Task<int> SaveChangesAsync(CancellationToken cancellationToken = new CancellationToken())
     {
         UpdateTimeStampInfoProperties();
