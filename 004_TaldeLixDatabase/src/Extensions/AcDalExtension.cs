@@ -32,15 +32,15 @@ public static class AcDalExtension
     }
 
     /// <summary>
-    /// The mutex is released as soon as this method returns, before the caller enumerates the
-    /// result, so the enumeration runs outside the lock.
+    /// The result is read into a list while the mutex is held, so no enumeration runs outside the
+    /// lock.
     /// </summary>
     public static IEnumerable<TEntity> Session<TDbContext, TEntity>(this IAcDalBase<TDbContext> acDal, Func<TDbContext, IQueryable<TEntity>> callback)
         where TDbContext : AcDbContextBase where TEntity : IEntity
     {
         using var w8 = acDal.MutextLock.UseWaitOne();
 
-        return acDal.Context.Session(callback);
+        return acDal.Context.Session(callback).ToList();
     }
 
 
@@ -71,8 +71,9 @@ public static class AcDalExtension
     {
         TEntity? updateEntity = null;
 
-        // This runs on the context directly, without taking the data layer's mutex as the other
-        // methods here do.
+        // This runs on the context while holding the data layer's mutex, as the other methods here do.
+        using var w8 = acDal.MutextLock.UseWaitOne();
+
         if (!acDal.Context.Transaction(ctx =>
             {
                 updateEntity = ctx.Set<TEntity>().FirstOrDefault(x => x.Id == entity.Id);
