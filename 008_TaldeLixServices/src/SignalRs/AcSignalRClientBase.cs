@@ -84,12 +84,22 @@ public abstract class AcSignalRClientBase : IAcSignalRHubClient, IAcSignalRHubBa
 
     private readonly ConcurrentDictionary<int, SignalRRequestModel> _responseByRequestId = new();
 
+    private readonly SemaphoreSlim _startLock = new(1, 1);
+
 
     public async Task StartConnection()
     {
         // Starts only from Disconnected. If the connection is already connecting or reconnecting,
         // this only waits, up to ConnectionTimeout ms, for Connected.
-        if (GetConnectionState() == HubConnectionState.Disconnected) await StartConnectionInternal();
+        await _startLock.WaitAsync();
+        try
+        {
+            if (GetConnectionState() == HubConnectionState.Disconnected) await StartConnectionInternal();
+        }
+        finally
+        {
+            _startLock.Release();
+        }
 
         if (!IsConnected())
             await TaskHelper.WaitToAsync(() => IsConnected(), ConnectionTimeout, 10, 25);
@@ -351,8 +361,8 @@ public abstract class AcSignalRClientBase : IAcSignalRHubClient, IAcSignalRHubBa
                 {
                     var errorText = $"Client SendMessageToServerAsync<TResponseData> response error; await; tag: {messageTag}; Status: {responseMessage.Status}; ConnectionState: {GetConnectionState()}; requestId: {requestId}";
                     Logger.Error(errorText);
-                    // Server-reported errors are thrown to the awaiting caller, unlike timeouts,
-                    // which only return default.
+                    // The exception is caught below, so a server-reported error is logged and the
+                    // caller gets default, as callers that show a failure message on null expect.
                     return await Task.FromException<TResponse>(new Exception(errorText));
                 }
 
@@ -399,8 +409,8 @@ public abstract class AcSignalRClientBase : IAcSignalRHubClient, IAcSignalRHubBa
         if (_responseByRequestId.TryRemove(requestId, out var removedModel))
             SignalRRequestModelPool.Return(removedModel);
 
-        // A timeout or a failure returns default rather than throwing. Only an Error status from
-        // the server raises an exception.
+        // A timeout, a failure or an Error status from the server returns default rather than
+        // throwing.
         return default;
     }
 
@@ -417,7 +427,7 @@ public abstract class AcSignalRClientBase : IAcSignalRHubClient, IAcSignalRHubBa
     {
         var log = $"Client OnReceiveMessage; {nameof(requestId)}: {requestId}; {ConstHelper.NameByValue(TagsName, messageTag)}";
 
-        if (messageBytes.Length == 0) Logger.Warning("message.Length == 0! " + log);
+        if (messageBytes == null || messageBytes.Length == 0) Logger.Warning("message.Length == 0! " + log);
 
         try
         {
