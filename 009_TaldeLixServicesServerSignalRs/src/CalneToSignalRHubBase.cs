@@ -392,10 +392,10 @@ public abstract class CalneToSignalRHubBase<TSignalRTags, TLogger> : Hub<IAcSign
         var postDataJson = signalMessage.PostDataJson!;
         var parameters = new object?[methodInfoModel.ParamInfos.Length];
 
-        // Any payload text containing "Ids" is treated as a positional id list, even when it only
-        // appears inside a value. Ids fill parameters in order; extra ids are ignored, and missing
-        // ones fall back to their defaults.
-        if (postDataJson.Contains("\"Ids\""))
+        // A payload whose top-level object has an "Ids" property is treated as a positional id list,
+        // unless the first parameter type itself declares an Ids property. Ids fill parameters in
+        // order; extra ids are ignored, and missing ones fall back to their defaults.
+        if (IsIdMessagePayload(postDataJson, methodInfoModel.ParamInfos[0].ParameterType))
         {
             var idMessage = postDataJson.JsonTo<IdMessage>();
             var idsCount = idMessage?.Ids?.Count ?? 0;
@@ -440,6 +440,22 @@ public abstract class CalneToSignalRHubBase<TSignalRTags, TLogger> : Hub<IAcSign
         }
 
         return parameters;
+    }
+
+    private static bool IsIdMessagePayload(string postDataJson, Type firstParamType)
+    {
+        if (firstParamType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Any(p => p.Name == "Ids"))
+            return false;
+
+        try
+        {
+            using var doc = System.Text.Json.JsonDocument.Parse(postDataJson);
+            return doc.RootElement.ValueKind == System.Text.Json.JsonValueKind.Object && doc.RootElement.TryGetProperty("Ids", out _);
+        }
+        catch (System.Text.Json.JsonException)
+        {
+            return postDataJson.Contains("\"Ids\"");
+        }
     }
 
     private static bool IsPrimitiveOrStringOrEnum(Type type)
