@@ -21,7 +21,7 @@ public static class ExtensionMethods
             task.GetAwaiter().GetResult();
             var type = task.GetType();
             // A non-generic Task has no result, so it yields null.
-            if (type.IsGenericType)
+            if (type.IsGenericType && methodInfo.ReturnType != typeof(Task))
             {
                 var resultProperty = type.GetProperty("Result");
                 if (resultProperty != null)
