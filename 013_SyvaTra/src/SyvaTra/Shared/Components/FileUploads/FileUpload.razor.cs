@@ -20,7 +20,7 @@ public class FileUpload : ComponentBase
 
     private readonly List<string> _acceptedFileTypes =
     [
-        "application/json", "application/pdf", "application/jpeg"
+        "application/json", "application/pdf", "image/jpeg", "image/png", "image/gif"
     ];
 
 #endregion private readonly fields
