@@ -211,9 +211,9 @@ namespace SyvaTra.Shared.Components
         {
             // The group sums cover only the measured values, not the quantities and weights on the
             // document.
-            AddSumSummary(builder, 0, "MeasuredQuantity", "Quantity");
-            AddSumSummary(builder, 1, "MeasuredGrossWeight", "GrossWeight");
-            AddSumSummary(builder, 2, "MeasuredNetWeight", "NetWeight");
+            AddSumSummary(builder, 0, "MeasuredQuantity", "MeasuredQuantity");
+            AddSumSummary(builder, 1, "MeasuredGrossWeight", "MeasuredGrossWeight");
+            AddSumSummary(builder, 2, "MeasuredNetWeight", "MeasuredNetWeight");
         }
 
         private static void AddSumSummary(RenderTreeBuilder builder, int sequence, string fieldName, string footerColumnName)
