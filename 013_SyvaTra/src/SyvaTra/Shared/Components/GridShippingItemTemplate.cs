@@ -504,7 +504,7 @@ public class GridShippingItemTemplate : ComponentBase
         // on row change. Rows whose Id is 0 or below have not been saved yet and are skipped here.
         if (args.Grid.IsEditing() || args.Grid.IsEditingNewRow())
         {
-            if ((args.DataItem as IId<int>).Id > 0)
+            if ((args.DataItem as IId<int>)?.Id > 0)
             {                
                 await args.Grid.SaveChangesAsync();
             }
