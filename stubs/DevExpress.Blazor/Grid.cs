@@ -277,7 +277,7 @@ public class DxGrid : DxComponentBase, IGrid
         var size = PageSize > 0 ? PageSize : Math.Max(1, _rows.Count);
         var pages = Math.Max(1, (_rows.Count + size - 1) / size);
         _page = Math.Clamp(_page, 0, pages - 1);
-        var detail = DetailRowTemplate != null;
+        var detail = DetailRowTemplate != null && DetailRowDisplayMode != GridDetailRowDisplayMode.Never;
         var span = columns.Count + (detail ? 1 : 0);
 
         b.OpenElement(0, "div");

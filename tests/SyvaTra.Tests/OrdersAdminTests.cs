@@ -52,7 +52,7 @@ public class OrdersAdminTests(ServerFixture server) : AppContext(server), IClass
         cut.WaitForAssertion(() => Assert.Contains("1002", Column(cut, 1)), Wait);
 
         await ExpandAsync(cut, "1002");
-        cut.WaitForAssertion(() => Assert.Equal(["2003"], cut.FindAll("table")[1].QuerySelectorAll("tbody > tr > td:nth-child(2)").Select(x => x.TextContent)), Wait);
+        cut.WaitForAssertion(() => Assert.Equal(["2003"], cut.FindAll("table")[1].QuerySelectorAll("tbody > tr > td:nth-child(1)").Select(x => x.TextContent)), Wait);
         await TabAsync(cut, "Mérések");
         cut.WaitForAssertion(() => Assert.Equal("51.6", cut.FindAll("table")[1].QuerySelectorAll("tbody > tr > td")[6].TextContent), Wait);
     }
@@ -65,7 +65,7 @@ public class OrdersAdminTests(ServerFixture server) : AppContext(server), IClass
         await ExpandAsync(cut, "1");
         await TabAsync(cut, "Rendelések melyben megtalálható");
 
-        cut.WaitForAssertion(() => Assert.Equal(["1004", "1001"], cut.FindAll("table")[1].QuerySelectorAll("tbody > tr > td:nth-child(2)").Select(x => x.TextContent)), Wait);
+        cut.WaitForAssertion(() => Assert.Equal(["1004", "1001"], cut.FindAll("table")[1].QuerySelectorAll("tbody > tr > td:nth-child(1)").Select(x => x.TextContent)), Wait);
     }
 
     [Fact]

@@ -10,8 +10,8 @@ namespace SyvaTra.Shared.Components.Grids;
 
 /// <summary>
 /// Shared defaults for every grid: key field Id, row styling, and paging and filter settings
-/// applied on the first parameter pass. Master grids get search, grouping and filters, while detail
-/// grids get detail rows.
+/// applied on the first parameter pass. Master grids get search, grouping, filters and detail
+/// rows.
 /// </summary>
 public class DraleLixGridBase<TDataItem> : MgGridBase<SignalRDataSourceObservable<TDataItem>, TDataItem, int, LoggerClient> where TDataItem : class, IId<int>
 {
@@ -77,7 +77,7 @@ public class DraleLixGridBase<TDataItem> : MgGridBase<SignalRDataSourceObservabl
             ShowFilterRow = IsMasterGrid;
             FilterMenuButtonDisplayMode = IsMasterGrid ? GridFilterMenuButtonDisplayMode.Always : GridFilterMenuButtonDisplayMode.Never;
 
-            DetailRowDisplayMode = IsMasterGrid ? GridDetailRowDisplayMode.Never : GridDetailRowDisplayMode.Auto;
+            DetailRowDisplayMode = IsMasterGrid ? GridDetailRowDisplayMode.Auto : GridDetailRowDisplayMode.Never;
             DetailExpandButtonDisplayMode = IsMasterGrid ? GridDetailExpandButtonDisplayMode.Auto : GridDetailExpandButtonDisplayMode.Never;
 
             TextWrapEnabled = false;
