@@ -27,7 +27,11 @@ public class GridShippingItemBase : DraleLixGridBase<ShippingItem>, IGrid
     protected override async Task OnInitializedAsync()
     {
         // A tag set from outside wins. The defaults below apply only while it is 0 or less.
-        if (GetAllMessageTag > 0) return;
+        if (GetAllMessageTag > 0)
+        {
+            await base.OnInitializedAsync();
+            return;
+        }
 
         if (IsMasterGrid)
         {
