@@ -397,20 +397,19 @@ public class StockTakingTemplate : ComponentBase
             // replaces the old entry in the collection.
             responseStockTakingItemPallet.StockTakingItem = SelectedStockTakingItem;
 
-            // The item totals are taken from the saved pallet alone, not summed over every pallet,
-            // so with several pallets they reflect only the last one saved.
-            SelectedStockTakingItem.MeasuredStockQuantity = responseStockTakingItemPallet.TrayQuantity;
+            // The returned pallet replaces the entry already in the list; the totals and IsMeasured
+            // are recomputed only after that, so they see the saved values.
+            SelectedStockTakingItem.StockTakingItemPallets.UpdateCollection(responseStockTakingItemPallet, false);
+
+            // The item totals are summed over every pallet of the item.
+            SelectedStockTakingItem.MeasuredStockQuantity = SelectedStockTakingItem.StockTakingItemPallets.Sum(sip => sip.TrayQuantity);
 
             if (SelectedStockTakingItem.IsMeasurable)
             {
-                // Net weight is only copied for measurable items; for the others the tray quantity
+                // Net weight is only summed for measurable items; for the others the tray quantity
                 // is the only measured value.
-                SelectedStockTakingItem.MeasuredNetWeight = responseStockTakingItemPallet.NetWeight;
+                SelectedStockTakingItem.MeasuredNetWeight = SelectedStockTakingItem.StockTakingItemPallets.Sum(sip => sip.NetWeight);
             }
-
-            // The returned pallet replaces the entry already in the list; IsMeasured is recomputed
-            // only after that, so the check sees the saved values.
-            SelectedStockTakingItem.StockTakingItemPallets.UpdateCollection(responseStockTakingItemPallet, false);
 
             // The item counts as measured only when every pallet is measured and valid. This
             // drives the green heading in RenderSelectedItem.
