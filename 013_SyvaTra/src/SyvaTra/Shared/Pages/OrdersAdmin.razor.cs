@@ -42,10 +42,11 @@ public class OrdersAdmin : ComponentBase
     protected override async Task OnInitializedAsync()
     {
         // With forceLoad false, NavigateTo moves within the running app without a full page
-        // reload. The rest of this method keeps running after the call returns.
+        // reload. The call returns, so the method leaves explicitly right after it.
         if (!LoggedInModel.IsRevisor)
         {
             NavManager.NavigateTo("/Login", forceLoad: false);
+            return;
         }
         
         _logger = new LoggerClient<OrdersAdmin>(LogWriters.ToArray());
