@@ -48,7 +48,7 @@ public class DraleLixSignalRClient : AcSignalRClientBase, IDraleLixDataControlle
         // The payload is always decoded as a SignalResponseDataMessage, whatever the tag, so
         // listeners branch on the tag and read the data from the message.
         var message = messageBytes.BinaryTo<SignalResponseDataMessage>();
-        await OnMessageReceived.Invoke(messageTag, message);
+        await (OnMessageReceived?.Invoke(messageTag, message) ?? Task.CompletedTask);
     }
 
     private void SendMessageToAllClients(int messageTag, string message)
