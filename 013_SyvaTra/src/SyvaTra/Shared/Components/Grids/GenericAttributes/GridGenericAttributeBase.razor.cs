@@ -31,7 +31,11 @@ public class GridGenericAttributeBase : DraleLixGridBase<GenericAttributeDto>, I
     protected override async Task OnInitializedAsync()
     {
         // A preset GetAllMessageTag skips all context setup.
-        if (GetAllMessageTag > 0) return;
+        if (GetAllMessageTag > 0)
+        {
+            await base.OnInitializedAsync();
+            return;
+        }
 
         if (IsMasterGrid)
         {

@@ -24,7 +24,11 @@ public class GridStockQuantityHistoryDtoBase : DraleLixGridBase<StockQuantityHis
     protected override async Task OnInitializedAsync()
     {
         //Biztosítjuk, hogy csak egyszer fusson le.
-        if (GetAllMessageTag > 0) return;
+        if (GetAllMessageTag > 0)
+        {
+            await base.OnInitializedAsync();
+            return;
+        }
 
         // A master grid loads every history row.
         if (IsMasterGrid) GetAllMessageTag = 150; //GetAllStockQuantityHistorydToMessageTag
