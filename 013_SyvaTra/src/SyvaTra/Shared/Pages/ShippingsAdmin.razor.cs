@@ -58,11 +58,12 @@ public class ShippingsAdmin : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
-        // With forceLoad false, navigation stays inside the running app. Initialization below
-        // still runs after this call returns.
+        // With forceLoad false, navigation stays inside the running app. The call returns, so the
+        // method leaves explicitly right after it.
         if (!LoggedInModel.IsRevisor)
         {
             NavManager.NavigateTo("/Login", forceLoad: false);
+            return;
         }
         
         LoadingPanelVisibility.Visible = true;
