@@ -6,6 +6,7 @@ using DraleLix.Common.Dtos;
 using DraleLix.Common.Entities;
 using DraleLix.Common.Enums;
 using DraleLix.Common.Models;
+using DraleLix.Common.SignalRs;
 using SyvaTra.Shared.Extensions;
 using SyvaTra.Shared.Models;
 using SyvaTra.Shared.Services;
@@ -97,7 +98,7 @@ namespace SyvaTra.Shared.Pages
 				switch (messageTag)
 				{
 					// receive removed OrderItem
-					case 502:
+					case SignalRTags.SendOrderItemDeleted:
 						var orderItem = responseDataMessage?.GetResponseData<OrderItem>();
 						if (orderItem == null)
 						{
@@ -116,7 +117,7 @@ namespace SyvaTra.Shared.Pages
 						break;
 
 					// receive updated OrderDtos from DraleLixSignalRServer
-					case 500:
+					case SignalRTags.SendOrderChanged:
 						{
 							var orderDto = responseDataMessage?.GetResponseData<OrderDto>();
 							if (orderDto == null)
@@ -157,7 +158,7 @@ namespace SyvaTra.Shared.Pages
 						}
 
 					// receive measured OrderItemDto
-					case 501:
+					case SignalRTags.SendOrderItemChanged:
 						var orderItemDto = responseDataMessage?.GetResponseData<OrderItemDto>();
 						if (orderItemDto == null)
 						{
@@ -181,7 +182,7 @@ namespace SyvaTra.Shared.Pages
 						break;
 
 					// receive measured OrderItemPallet
-					case 503:
+					case SignalRTags.SendOrderItemPalletChanged:
 						var orderItemPallet = responseDataMessage?.GetResponseData<OrderItemPallet>();
 						if (orderItemPallet == null)
 						{
@@ -212,7 +213,7 @@ namespace SyvaTra.Shared.Pages
 
 						break;
 
-					case 540:
+					case SignalRTags.SendProductChanged:
 						var saveOrUpdateResultDto = responseDataMessage?.GetResponseData<ProductDto>();
 						if (saveOrUpdateResultDto == null)
 						{

@@ -53,7 +53,7 @@ public class DraleLixSignalRClient : AcSignalRClientBase, IDraleLixDataControlle
 
     private void SendMessageToAllClients(int messageTag, string message)
     {
-        if (messageTag == 5)
+        if (messageTag == SignalRTags.NotificationReceived)
         {
             Logger.Info(message);
         }

@@ -3,6 +3,7 @@ using DevExpress.Blazor;
 using DraleLix.Common.Dtos;
 using Mango.Nop.Core.Dtos;
 using DraleLix.Common.Interfaces;
+using DraleLix.Common.SignalRs;
 using Microsoft.AspNetCore.Components;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Orders;
@@ -24,8 +25,8 @@ public class GridGenericAttributeBase : DraleLixGridBase<GenericAttributeDto>, I
 
     public GridGenericAttributeBase()
     {
-        AddMessageTag = 168;
-        UpdateMessageTag = 169;
+        AddMessageTag = SignalRTags.AddGenericAttributeDto;
+        UpdateMessageTag = SignalRTags.UpdateGenericAttributeDto;
     }
 
     protected override async Task OnInitializedAsync()
@@ -39,7 +40,7 @@ public class GridGenericAttributeBase : DraleLixGridBase<GenericAttributeDto>, I
 
         if (IsMasterGrid)
         {
-            GetAllMessageTag = 160;
+            GetAllMessageTag = SignalRTags.GetGenericAttributeDtos;
         }
         else
         {
@@ -50,7 +51,7 @@ public class GridGenericAttributeBase : DraleLixGridBase<GenericAttributeDto>, I
             {
                 ContextIds = [ParentDataItem!.Id, null, LoggedInModel.CustomerDto.RegisteredInStoreId];
             }
-            GetAllMessageTag = 161;
+            GetAllMessageTag = SignalRTags.GetGenericAttributeDtosByEntityIdAndKeyGroup;
 
             if (KeyFieldNameToParentId.IsNullOrWhiteSpace())
             {

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components;
 using DevExpress.Blazor;
 using System.Collections.Concurrent;
 using DraleLix.Common.Entities;
+using DraleLix.Common.SignalRs;
 using SyvaTra.Shared.Services.Loggers;
 using SyvaTra.Shared.Services.SignalRs;
 
@@ -24,10 +25,10 @@ public class GridPartnerBase : DraleLixGridBase<Partner>, IGrid
     /// </summary>
     public GridPartnerBase()
     {
-        GetAllMessageTag = 20; //GetAllPartnerMessageTag
+        GetAllMessageTag = SignalRTags.GetPartners;
         // New partners are added with tag 25 and changes are saved with tag 26.
-        AddMessageTag = 25;
-        UpdateMessageTag = 26;
+        AddMessageTag = SignalRTags.AddPartner;
+        UpdateMessageTag = SignalRTags.UpdatePartner;
     }
 
     protected override async Task OnInitializedAsync()

@@ -2,6 +2,7 @@ using DevExpress.Blazor;
 using DraleLix.Common.Dtos;
 using DraleLix.Common.Interfaces;
 using DraleLix.Common.Models;
+using DraleLix.Common.SignalRs;
 using SyvaTra.Shared.Databases;
 using SyvaTra.Shared.Services.Loggers;
 using SyvaTra.Shared.Services.SignalRs;
@@ -31,7 +32,7 @@ public class GridStockQuantityHistoryDtoBase : DraleLixGridBase<StockQuantityHis
         }
 
         // A master grid loads every history row.
-        if (IsMasterGrid) GetAllMessageTag = 150; //GetAllStockQuantityHistorydToMessageTag
+        if (IsMasterGrid) GetAllMessageTag = SignalRTags.GetStockQuantityHistoryDtos;
         else
         {
             // A detail grid with no explicit ContextIds falls back to the parent row's Id as the
@@ -40,7 +41,7 @@ public class GridStockQuantityHistoryDtoBase : DraleLixGridBase<StockQuantityHis
 
             // Only a product parent gets a tag. For any other parent the tag stays 0, and the
             // guard above lets initialization run again.
-            if (ParentDataItem is IProductDto) GetAllMessageTag = 151; //GetAllStockQuantityHistoriesByProductIdMessageTag
+            if (ParentDataItem is IProductDto) GetAllMessageTag = SignalRTags.GetStockQuantityHistoryDtosByProductId;
         }
 
         await base.OnInitializedAsync();

@@ -18,8 +18,8 @@ public class GridShippingDocumentBase : DraleLixGridBase<ShippingDocument>, IGri
     /// </summary>
     public GridShippingDocumentBase()
     {
-        AddMessageTag = 65;
-        UpdateMessageTag = 66;
+        AddMessageTag = SignalRTags.AddShippingDocument;
+        UpdateMessageTag = SignalRTags.UpdateShippingDocument;
         // The toolbar offers delete only for a document whose items are all unmeasured.
         RemoveMessageTag = SignalRTags.RemoveShippingDocument;
     }
@@ -35,7 +35,7 @@ public class GridShippingDocumentBase : DraleLixGridBase<ShippingDocument>, IGri
 
         if (IsMasterGrid)
         {
-            GetAllMessageTag = 60;
+            GetAllMessageTag = SignalRTags.GetShippingDocuments;
         }
         else
         {
@@ -49,16 +49,16 @@ public class GridShippingDocumentBase : DraleLixGridBase<ShippingDocument>, IGri
             switch (ParentDataItem)
             {
                 case IShipping:
-                    GetAllMessageTag = 62;
+                    GetAllMessageTag = SignalRTags.GetShippingDocumentsByShippingId;
                     if (KeyFieldNameToParentId.IsNullOrWhiteSpace())
                         KeyFieldNameToParentId = nameof(ShippingDocument.ShippingId);
                     break;
                 case IProductDto:
                     AddMessageTag = 0;
-                    GetAllMessageTag = 63;
+                    GetAllMessageTag = SignalRTags.GetShippingDocumentsByProductId;
                     break;
                 case IPartner:
-                    GetAllMessageTag = 64;
+                    GetAllMessageTag = SignalRTags.GetShippingDocumentsByPartnerId;
                     if (KeyFieldNameToParentId.IsNullOrWhiteSpace())
                         KeyFieldNameToParentId = nameof(ShippingDocument.PartnerId);
                     break;

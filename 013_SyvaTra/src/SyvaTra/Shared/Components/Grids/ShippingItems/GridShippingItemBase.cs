@@ -18,8 +18,8 @@ public class GridShippingItemBase : DraleLixGridBase<ShippingItem>, IGrid
     /// </summary>
     public GridShippingItemBase()
     {
-        AddMessageTag = 55;
-        UpdateMessageTag = 56;
+        AddMessageTag = SignalRTags.AddShippingItem;
+        UpdateMessageTag = SignalRTags.UpdateShippingItem;
         // The toolbar offers delete only for an item whose measuring has not started.
         RemoveMessageTag = SignalRTags.RemoveShippingItem;
     }
@@ -35,7 +35,7 @@ public class GridShippingItemBase : DraleLixGridBase<ShippingItem>, IGrid
 
         if (IsMasterGrid)
         {
-            GetAllMessageTag = 50;
+            GetAllMessageTag = SignalRTags.GetShippingItems;
         }
         else
         {
@@ -49,19 +49,19 @@ public class GridShippingItemBase : DraleLixGridBase<ShippingItem>, IGrid
             switch (ParentDataItem)
             {
                 case IShippingDocument:
-                    GetAllMessageTag = 52;
+                    GetAllMessageTag = SignalRTags.GetShippingItemsByDocumentId;
                     if (KeyFieldNameToParentId.IsNullOrWhiteSpace())
                         KeyFieldNameToParentId = nameof(ShippingItem.ShippingDocumentId);
                     break;
 
                 case IShipping:
                     AddMessageTag = 0;
-                    GetAllMessageTag = 53;
+                    GetAllMessageTag = SignalRTags.GetShippingItemsByShippingId;
                     break;
 
                 case IPartner:
                     AddMessageTag = 0;
-                    GetAllMessageTag = 54;
+                    GetAllMessageTag = SignalRTags.GetShippingItemsByPartnerId;
                     break;
             }
         }

@@ -1,4 +1,5 @@
 using DraleLix.Common.Entities;
+using DraleLix.Common.SignalRs;
 using SyvaTra.Shared.Services.Loggers;
 using Microsoft.AspNetCore.Components;
 
@@ -18,9 +19,9 @@ public class GridShippingBase : DraleLixGridBase<Shipping>, IGrid
     public GridShippingBase()
     {
         // These values must match the tags the SignalR side uses for the same operations.
-        GetAllMessageTag = 40;
-        AddMessageTag = 45;
-        UpdateMessageTag = 46;
+        GetAllMessageTag = SignalRTags.GetShippings;
+        AddMessageTag = SignalRTags.AddShipping;
+        UpdateMessageTag = SignalRTags.UpdateShipping;
     }
 
     protected override async Task OnInitializedAsync()

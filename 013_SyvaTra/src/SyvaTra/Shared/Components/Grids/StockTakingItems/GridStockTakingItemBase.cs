@@ -5,6 +5,7 @@ namespace SyvaTra.Shared.Components.Grids.StockTakingItems;
 
 using DevExpress.Blazor;
 using DraleLix.Common.Entities;
+using DraleLix.Common.SignalRs;
 
 /// <summary>
 /// Stock-taking item grid. Only the get-all tag is set here, so the add and update tags keep the
@@ -17,7 +18,7 @@ public class GridStockTakingItemBase : DraleLixGridBase<StockTakingItem>, IGrid
 
     public GridStockTakingItemBase()
     {
-        GetAllMessageTag = 175;
+        GetAllMessageTag = SignalRTags.GetStockTakingItems;
     }
 
     protected override async Task OnInitializedAsync()
