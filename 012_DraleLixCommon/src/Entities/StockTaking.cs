@@ -1,17 +1,18 @@
-using DraleLix.Common.Enums;
+using System.ComponentModel.DataAnnotations.Schema;
+using LinqToDB.Mapping;
+using Mango.Nop.Core.Entities;
+using DraleLix.Common.Interfaces;
 
 namespace DraleLix.Common.Entities;
 
-/// <summary>
-/// Status, revision and comment of a stock taking; StockTaking.2.cs holds the rest of the class.
-/// </summary>
-public partial class StockTaking
+[System.ComponentModel.DataAnnotations.Schema.Table("fbStockTaking")]
+[LinqToDB.Mapping.Table("fbStockTaking")]
+public partial class StockTaking: MgStockTaking<StockTakingItem>, IStockTaking
 {
-    public StockTakingStatus StockTakingStatus { get; set; }
-    /// <summary>
-    /// Null until a revisor has checked the stock-taking.
-    /// </summary>
-    public int? RevisorId { get; set; }
-    public DateTime? RevisedDateUtc { get; set; }
-    public string? Comment { get; set; }
+    public override bool IsReadyForClose()
+    {
+        // An empty or unloaded item list never lets the session close; null, invalid and not
+        // required items are skipped.
+        return StockTakingItems is { Count: > 0 } && StockTakingItems.Where(stockTakingItem => stockTakingItem != null && stockTakingItem.IsRequiredForMeasuring && !stockTakingItem.IsInvalid).All(x => x.IsMeasured);
+    }
 }
