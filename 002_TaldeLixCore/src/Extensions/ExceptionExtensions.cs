@@ -17,15 +17,15 @@ namespace TaldeLix.Core.Extensions
 
             // The inner exception's trace is used only when the outer exception has no stack
             // trace.
-            var exceptionStackTreece = exception.StackTrace ?? exception.InnerException?.StackTrace;
+            var exceptionStackTrace = exception.StackTrace ?? exception.InnerException?.StackTrace;
 
-            if (exceptionStackTreece.IsNullOrWhiteSpace()) return;
+            if (exceptionStackTrace.IsNullOrWhiteSpace()) return;
 
-            var exceptionStackTreeceFirstLine = exceptionStackTreece!.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)[0].Split(" in ");
+            var firstLineParts = exceptionStackTrace!.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)[0].Split(" in ");
 
-            if (exceptionStackTreeceFirstLine.Length == 0) return;
+            if (firstLineParts.Length == 0) return;
 
-            var category = exceptionStackTreeceFirstLine[0].Split('.');
+            var category = firstLineParts[0].Split('.');
 
             // Needs at least two dot-separated parts so that both a category and a member can be
             // filled.

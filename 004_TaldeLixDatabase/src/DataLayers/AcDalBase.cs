@@ -23,7 +23,7 @@ public abstract class AcDalBase<TDbContext> : IAcDalBase<TDbContext> where TDbCo
     public bool AutoCloseSession { get; set; } = false;
 
     public TDbContext Context { get; private set; }
-    public Mutex MutextLock { get; } = new Mutex();
+    public Mutex MutexLock { get; } = new Mutex();
 
     /// <summary>
     /// TDbContext needs a public parameterless constructor, or Activator throws.

@@ -19,7 +19,7 @@ public partial interface IAcDalBase<TDbContext> : IAcDalBase
 {
     bool AutoCloseSession { get; set; }
     TDbContext Context { get; }
-    Mutex MutextLock { get; }
+    Mutex MutexLock { get; }
 
     TDbContext CreateDbContext();
 

@@ -26,7 +26,7 @@ public static class AcDalExtension
         where TDbContext : AcDbContextBase
     {
         // The mutex is held only until this method returns.
-        using var w8 = acDal.MutextLock.UseWaitOne();
+        using var w8 = acDal.MutexLock.UseWaitOne();
 
         return acDal.Context.Session(callback);
     }
@@ -38,7 +38,7 @@ public static class AcDalExtension
     public static IEnumerable<TEntity> Session<TDbContext, TEntity>(this IAcDalBase<TDbContext> acDal, Func<TDbContext, IQueryable<TEntity>> callback)
         where TDbContext : AcDbContextBase where TEntity : IEntity
     {
-        using var w8 = acDal.MutextLock.UseWaitOne();
+        using var w8 = acDal.MutexLock.UseWaitOne();
 
         return acDal.Context.Session(callback).ToList();
     }
@@ -51,7 +51,7 @@ public static class AcDalExtension
     public static bool Transaction<TDbContext>(this IAcDalBase<TDbContext> acDal, Func<TDbContext, bool> callbackTransactionBody, bool throwException = false)
         where TDbContext : AcDbContextBase
     {
-        using var w8 = acDal.MutextLock.UseWaitOne();
+        using var w8 = acDal.MutexLock.UseWaitOne();
 
         return acDal.Context.Transaction(callbackTransactionBody, throwException);
     }
@@ -72,7 +72,7 @@ public static class AcDalExtension
         TEntity? updateEntity = null;
 
         // This runs on the context while holding the data layer's mutex, as the other methods here do.
-        using var w8 = acDal.MutextLock.UseWaitOne();
+        using var w8 = acDal.MutexLock.UseWaitOne();
 
         if (!acDal.Context.Transaction(ctx =>
             {
