@@ -317,8 +317,8 @@ public static partial class AcBinarySerializer
                 if (!context.ShouldIncludePropertyInMetadata(prop))
                     continue;
 
-                // OPTIMIZED: Pre-encode property name and cache index
-                context.RegisterPropertyNameAndCache(prop);
+                // OPTIMIZED: Pre-encode property name
+                context.RegisterPropertyName(prop.Name);
 
                 // Recursively register nested types
                 if (TryResolveNestedMetadataType(prop.PropertyType, out var nestedType))
@@ -859,16 +859,10 @@ public static partial class AcBinarySerializer
             // Write property name (index if metadata, or pre-encoded bytes for schema-less)
             if (context.UseMetadata)
             {
-                // The index is looked up in this context, because the cached index on the shared
-                // accessor may have been set by another context.
+                // The index is looked up in this context's own name table. Names of runtime types
+                // not reached during pre-registration are registered here on first use.
+                context.RegisterPropertyName(prop.Name);
                 var propIdx = context.GetPropertyNameIndex(prop.Name);
-                // Names of runtime types not reached during pre-registration are registered here
-                // on first use.
-                if (propIdx < 0)
-                {
-                    context.RegisterPropertyNameAndCache(prop);
-                    propIdx = context.GetPropertyNameIndex(prop.Name);
-                }
                 context.WriteVarUInt((uint)propIdx);
             }
             else
@@ -1293,11 +1287,6 @@ public static partial class AcBinarySerializer
         private readonly Func<object, object?> _objectGetter;
         private readonly Delegate _typedGetter; // Typed delegate for direct access
         private readonly PropertyAccessorType _accessorType;
-        /// <summary>
-        /// -1 means not registered; it is shared by every context using this accessor, so
-        /// concurrent serializations can overwrite each other's value.
-        /// </summary>
-        internal int CachedPropertyNameIndex = -1; // PERF: Pre-cached index for metadata-based serialization
 
         /// <summary>
         /// Compiled expression getters are built here, once per property per process.

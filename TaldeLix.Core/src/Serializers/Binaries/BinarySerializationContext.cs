@@ -219,8 +219,7 @@ public static partial class AcBinarySerializer
         }
 
         /// <summary>
-        /// Cached property name indices live on shared accessors and are refreshed by
-        /// RegisterPropertyNameAndCache whenever metadata is registered, so nothing is reset here.
+        /// Property name indices live only in this context's name table, so nothing is reset here.
         /// </summary>
         private void ResetCachedPropertyIndices()
         {
@@ -385,36 +384,12 @@ public static partial class AcBinarySerializer
             _propertyNames ??= new Dictionary<string, int>(InitialPropertyNameCapacity, StringComparer.Ordinal);
             _propertyNameList ??= new List<string>(InitialPropertyNameCapacity);
 
-            // Unlike RegisterPropertyNameAndCache, this does not update any accessor's cached
-            // index.
             if (!_propertyNames.ContainsKey(name))
             {
                 var index = _propertyNameList.Count;
                 _propertyNames[name] = index;
                 _propertyNameList.Add(name);
             }
-        }
-
-        /// <summary>
-        /// OPTIMIZED: Register property name AND cache the index in PropertyAccessor.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void RegisterPropertyNameAndCache(AcBinarySerializer.BinaryPropertyAccessor accessor)
-        {
-            _propertyNames ??= new Dictionary<string, int>(InitialPropertyNameCapacity, StringComparer.Ordinal);
-            _propertyNameList ??= new List<string>(InitialPropertyNameCapacity);
-
-            // One hash lookup: get-or-add with ref-based access (no exception)
-            ref var valueRef = ref CollectionsMarshal.GetValueRefOrAddDefault(_propertyNames, accessor.Name, out bool exists);
-            if (!exists)
-            {
-                valueRef = _propertyNameList.Count;
-                _propertyNameList.Add(accessor.Name);
-            }
-
-            // Written even when the name already existed, so the accessor always holds this
-            // context's index after registration.
-            accessor.CachedPropertyNameIndex = valueRef;
         }
 
         /// <summary>
