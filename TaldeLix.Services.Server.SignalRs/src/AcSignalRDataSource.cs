@@ -59,12 +59,11 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
     }
 
     /// <summary>
-    /// Two separate locks guard the same InnerList and TrackingItems. Synchronous members take
-    /// _syncRoot and awaiting members take _asyncLock, so a lock-based call and an async call can
-    /// run at the same time.
+    /// One lock guards InnerList and TrackingItems. Synchronous members take _syncRoot with lock,
+    /// awaiting members with Monitor.Enter/Exit, and hold it only between two awaits, never across
+    /// one.
     /// </summary>
     private readonly object _syncRoot = new();
-    private readonly SemaphoreSlim _asyncLock = new(1, 1);
     private readonly EqualityComparer<TId> _equalityComparerId = EqualityComparer<TId>.Default;
     /// <summary>
     /// TIList must have a public parameterless constructor, or Activator throws when the instance
@@ -80,7 +79,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
     protected bool HasIdValue(TDataItem dataItem) => !_equalityComparerId.Equals(dataItem.Id, default!);
     protected bool IdEquals(TId id1, TId id2) => _equalityComparerId.Equals(id1, id2);
     /// <summary>
-    /// The *Unsafe helpers take no lock. Callers must already hold _syncRoot or _asyncLock.
+    /// The *Unsafe helpers take no lock. Callers must already hold _syncRoot.
     /// </summary>
     protected int FindIndexInnerListUnsafe(TId id) => InnerList.FindIndex(x => IdEquals(x.Id, id));
 
@@ -221,7 +220,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
     public async Task LoadDataSourceFromResponseData(byte[] responseData, AcSerializerType serializerType, bool refreshDataFromDbAsync = false,
         bool setSourceToWorkingReferenceList = false, bool clearChangeTracking = true)
     {
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
 
         try
         {
@@ -299,7 +298,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
 
         if (OnDataSourceLoaded != null) await OnDataSourceLoaded();
@@ -327,7 +326,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
     /// </summary>
     public async Task LoadDataSource(TIList fromSource, bool refreshDataFromDbAsync = false, bool setSourceToWorkingReferenceList = false, bool clearChangeTracking = true)
     {
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
         try
         {
             if (!ReferenceEquals(InnerList, fromSource))
@@ -335,8 +334,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
                 if (!setSourceToWorkingReferenceList)
                 {
                     // Copies the items into the existing InnerList rather than adopting
-                    // fromSource. Tracking is not cleared on this branch even when
-                    // clearChangeTracking is true.
+                    // fromSource.
                     fromSource!.CopyTo(InnerList);
                 }
                 else
@@ -345,7 +343,8 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
                     SetWorkingReferenceListUnsafe(fromSource);
                 }
             }
-            else if (clearChangeTracking) TrackingItems.Clear();
+            // Runs on every branch, as after a load from a response.
+            if (clearChangeTracking) TrackingItems.Clear();
 
             if (refreshDataFromDbAsync)
             {
@@ -356,7 +355,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
 
         if (OnDataSourceLoaded != null) await OnDataSourceLoaded();
@@ -374,7 +373,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
 
         if (resultitem == null) return null;
 
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
         try
         {
             var index = FindIndexInnerListUnsafe(id);
@@ -385,7 +384,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
 
         var eventArgs = new ItemChangedEventArgs<TDataItem>(resultitem, TrackingState.Get);
@@ -435,7 +434,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
     {
         if (!HasIdValue(newValue)) throw new ArgumentNullException(nameof(newValue), "Add->HasIdValue(newValue) == false");
 
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
         try
         {
             if (ContainsUnsafe(newValue)) throw new ArgumentException($"It already contains this Id! {newValue}", nameof(newValue));
@@ -444,7 +443,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
 
         return autoSave ? await SaveItem(newValue, TrackingState.Added) : newValue;
@@ -454,7 +453,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
     {
         if (!HasIdValue(newValue)) throw new ArgumentNullException(nameof(newValue), "AddOrUpdate->newValue.Id.IsNullOrEmpty()");
 
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
 
         int index;
         try
@@ -473,7 +472,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
         return autoSave ? await SaveItem(newValue, index > -1 ? TrackingState.Updated : TrackingState.Added) : newValue;
     }
@@ -529,7 +528,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
     {
         if (!HasIdValue(newValue)) throw new ArgumentNullException(nameof(newValue), "Insert->newValue.Id.IsNullOrEmpty()");
 
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
         try
         {
             if (ContainsUnsafe(newValue)) throw new ArgumentException($"Insert; It already contains this Id! {newValue}", nameof(newValue));
@@ -539,15 +538,15 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
 
         return autoSave ? await SaveItem(newValue, TrackingState.Added) : newValue;
     }
 
     /// <summary>
-    /// The index is looked up under _syncRoot but applied under _asyncLock. If the list changes in
-    /// between, UpdateUnsafe can throw on a range or Id mismatch.
+    /// The index is looked up under the lock and applied under it again later. If the list changes
+    /// in between, UpdateUnsafe can throw on a range or Id mismatch.
     /// </summary>
     public Task<TDataItem> Update(TDataItem newItem, bool autoSave)
     {
@@ -562,14 +561,14 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
 
     public async Task<TDataItem> Update(int index, TDataItem newValue, bool autoSave)
     {
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
         try
         {
             UpdateUnsafe(index, newValue);
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
 
         return autoSave ? await SaveItem(newValue, TrackingState.Updated) : newValue;
@@ -608,7 +607,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
     /// </summary>
     public async Task<bool> Remove(TId id, bool autoSave)
     {
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
         TDataItem item;
         try
         {
@@ -623,7 +622,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
         if (autoSave)
         {
@@ -634,7 +633,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
 
     public async Task<bool> Remove(TDataItem item, bool autoSave)
     {
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
         bool result;
         try
         {
@@ -651,7 +650,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
 
         // Uses the non-short-circuit & operator. Both operands are plain bools, so the result is
@@ -699,7 +698,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
 
     public async Task RemoveAt(int index, bool autoSave)
     {
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
         TDataItem currentItem;
         try
         {
@@ -709,7 +708,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
 
         if (autoSave)
@@ -768,7 +767,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         BeginSync();
         try
         {
-            await _asyncLock.WaitAsync();
+            Monitor.Enter(_syncRoot);
             List<TrackingItem<TDataItem, TId>> itemsToSave;
             try
             {
@@ -776,7 +775,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
             }
             finally
             {
-                _asyncLock.Release();
+                Monitor.Exit(_syncRoot);
             }
 
             foreach (var trackingItem in itemsToSave)
@@ -808,7 +807,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         BeginSync();
         try
         {
-            await _asyncLock.WaitAsync();
+            Monitor.Enter(_syncRoot);
             List<TrackingItem<TDataItem, TId>> itemsToSave;
             try
             {
@@ -816,7 +815,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
             }
             finally
             {
-                _asyncLock.Release();
+                Monitor.Exit(_syncRoot);
             }
 
             foreach (var trackingItem in itemsToSave)
@@ -839,7 +838,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
 
     public async Task<TDataItem> SaveItem(TId id)
     {
-        await _asyncLock.WaitAsync();
+        Monitor.Enter(_syncRoot);
         TrackingItem<TDataItem, TId> trackingItem;
         try
         {
@@ -847,7 +846,7 @@ public abstract class AcSignalRDataSource<TDataItem, TId, TIList> : IList<TDataI
         }
         finally
         {
-            _asyncLock.Release();
+            Monitor.Exit(_syncRoot);
         }
 
         // The tracked change is read under the lock, then posted after the lock is released.

@@ -72,6 +72,11 @@ public class SignalRTests(ServerFixture server) : IClassFixture<ServerFixture>
         Assert.Equal(1000, added.Id);
         Assert.Equal([1, 2, 1000], dataSource.Select(x => x.Id));
         Assert.Empty(dataSource.GetTrackingItems());
+
+        // A reload drops a change that was never saved.
+        dataSource.Add(new Item { Id = -2, Name = "unsaved" });
+        await dataSource.LoadDataSource();
+        Assert.Empty(dataSource.GetTrackingItems());
     }
 
     [Fact]
