@@ -27,6 +27,10 @@ public class SerializerTests
         Assert.Same(kept, customer.Orders[0]);
         Assert.Equal(("new", 5m), (kept.Note, kept.Total));
         Assert.Equal("added", customer.Orders[2].Note);
+
+        // Read straight off the reader: an item's property the text leaves out keeps its value.
+        AcJsonDeserializer.Populate("""{"Orders":[{"Id":1,"Note":"again"}]}""", customer, AcJsonSerializerOptions.WithoutReferenceHandling());
+        Assert.Equal(("again", 5m), (kept.Note, kept.Total));
     }
 
     [Fact]

@@ -1578,7 +1578,9 @@ public static class AcJsonDeserializer
                 // Direct UTF-8 read: element type -> avoid GetRawText() + re-parse
                 if (reader.TokenType == JsonTokenType.StartObject)
                 {
-                    // Object element matching existing item by Id
+                    // Object element matching existing item by Id. A copy of the reader at the
+                    // element's start lets a matched item be merged from the same text.
+                    var elementStart = reader;
                     var freshElement = ReadObjectFromReaderAtStart(ref reader, elementType, elementMetadata, maxDepth, nestedDepth);
                     if (freshElement == null) continue;
 
@@ -1586,8 +1588,9 @@ public static class AcJsonDeserializer
                     if (newId != null && !JsonUtilities.IsDefaultValue(newId, elementIdType) && existingById != null && existingById.TryGetValue(newId, out var existingItem))
                     {
                         // The existing instance stays in the list, so references held elsewhere
-                        // see the update.
-                        CopyProperties(freshElement, existingItem, elementMetadata);
+                        // see the update. Only the properties the JSON carries are written, as in
+                        // the JsonElement path.
+                        PopulateObjectMergeFromReader(ref elementStart, existingItem, elementMetadata, maxDepth, nestedDepth);
                     }
                     else
                     {
