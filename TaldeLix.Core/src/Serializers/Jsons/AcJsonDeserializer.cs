@@ -119,8 +119,7 @@ public static class AcJsonDeserializer
             foreach (var prop in properties)
             {
                 // A property must be both readable and writable. Merge mode reads the current
-                // value before it writes, and CopyProperties reads from the source and writes to
-                // the target.
+                // value before it writes.
                 if (!prop.CanWrite || !prop.CanRead) continue;
                 // Indexers are skipped because the compiled accessors take no index argument.
                 if (prop.GetIndexParameters().Length > 0) continue;
@@ -1608,22 +1607,6 @@ public static class AcJsonDeserializer
         finally
         {
             observable?.EndUpdate();
-        }
-    }
-
-    /// <summary>
-    /// Copies all properties from source to target via compiled getters/setters.
-    /// </summary>
-    private static void CopyProperties(object source, object target, DeserializeTypeMetadata metadata)
-    {
-        // Only non-null source values are copied. A property missing from the JSON keeps its
-        // existing value if it is a reference or a nullable. A non-nullable value type is copied
-        // even when it holds only the fresh default. For example, an int property absent from the
-        // JSON overwrites the existing value with 0.
-        foreach (var prop in metadata.PropertySettersFrozen.Values)
-        {
-            var value = prop.GetValue(source);
-            if (value != null) prop.SetValue(target, value);
         }
     }
 
